@@ -1,0 +1,3 @@
+namespace ZenriVel.Tray.Networks
+{
+}

@@ -1,0 +1,6 @@
+namespace ZenriVel.Tray.SDCards;
+
+/// <summary>
+/// A simple record pairing an <see cref="SDScheduleType"/> with its display text.
+/// </summary>
+public record RepeatOption(SDScheduleType ScheduleType, string Text);

@@ -1,0 +1,21 @@
+namespace ZenriVel.Tray.Sequences;
+
+/// <summary>
+/// EventArgs class that contains a Filepath property
+/// </summary>
+public sealed class SeqeunceFileChangedEventArgs : EventArgs
+{
+	#region Constructor
+	/// <summary>
+	/// Stores the path as given; nothing here checks that it is non-null or that the file exists.
+	/// </summary>
+	public SeqeunceFileChangedEventArgs(string filepath)
+	{
+		Filepath = filepath;
+	}
+	#endregion
+
+	#region Properties
+	public string Filepath { get; }
+	#endregion
+}

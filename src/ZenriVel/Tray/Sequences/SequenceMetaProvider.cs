@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ATL;
+using ZenriVel.DotNetShared;
+using ZenriVel.Sequence;
+using Microsoft.Extensions.Logging;
+
+namespace ZenriVel.Tray.Sequences;
+
+/// <summary>
+/// Caches one metadata object per sequence path and refreshes that same object in place when the
+/// watcher reports a change, so anyone holding it sees the new data.
+/// </summary>
+public sealed class SequenceMetaProvider : ISequenceMetaProvider
+{
+	private readonly ILogger                          _logger;
+	private readonly ILORPath                         _lorPath;
+	private readonly ISequenceWatcher                 _sequenceWatcher;
+	private readonly ConcurrentDictionary<string, SeqeunceMeta> _cache;
+
+	public SequenceMetaProvider(ILogger logger, ILORPath lorPath, ISequenceWatcher sequenceWatcher)
+	{
+		_cache = new ConcurrentDictionary<string, SeqeunceMeta>();
+		_logger = logger;
+		_lorPath = lorPath;
+		_sequenceWatcher = sequenceWatcher;
+		SequenceWatcher.SeqeunceFileChanged += OnSequenceFileChanged;
+	}
+
+	public ILogger Logger => _logger;
+
+	public ILORPath LORPath => _lorPath;
+
+	public ISequenceWatcher SequenceWatcher => _sequenceWatcher;
+
+	public SeqeunceMeta GetSequenceMeta(string filepath) 
+	{
+		// Under concurrent calls the factory can run more than once for one path, but only one
+		// result is stored. The watch request is sent on every call, cache hit or not, and its
+		// task is not awaited.
+		var meta = _cache.GetOrAdd(filepath, OnGetSeqeunceMeta);
+		_ = SequenceWatcher.WatchFilesAsync(new[] { filepath }, CancellationToken.None);
+		return meta;
+	}
+
+	private SeqeunceMeta OnGetSeqeunceMeta(string c) 
+	{
+		var sequence = GetSequenceInfo(c);
+		(string mediaFilePath, byte[]? artworkImage) = GetSequenceMediaInfo(sequence);
+		return new SeqeunceMeta(c, sequence, mediaFilePath, artworkImage);
+	}
+
+	private SeqeunceMeta OnRefreshSeqeunceMeta(string c, SeqeunceMeta d) 
+	{
+		var sequence = GetSequenceInfo(c);
+		(string mediaFilePath, byte[]? artworkImage) = GetSequenceMediaInfo(sequence);
+		d.Update(sequence, mediaFilePath, artworkImage);
+		return d;
+	}
+
+	/// <summary>
+	/// Returns null when the file is missing, its generation is neither New nor Legacy, or reading
+	/// fails.
+	/// </summary>
+	private ISequenceInfo? GetSequenceInfo(string c) 
+	{
+		if (File.Exists(c)) 
+		{
+			try 
+			{
+				var sfg = FileUtils.GetSequenceFileGeneration(c);
+				if (sfg == SequenceFileGeneration.New)
+				{
+					return new SequenceInfo(c, new LORResult());
+				}
+				if (sfg == SequenceFileGeneration.Legacy)
+				{
+					return new LegacySequenceInfo(c, new LORResult());
+				}
+				Logger?.LogWarning("Unknown sequence file type: {0}", c);
+			}
+			catch (Exception reason) 
+			{
+				LogUtils.Instance.SendErrorToLOR(Logger, reason, "GetSequenceInfo: " + c);
+			}
+		}
+		return null;
+	}
+
+	private (string mediaFilePath, byte[]? artworkImage) GetSequenceMediaInfo(ISequenceInfo? sequenceInfo) 
+	{
+		byte[]? loadImage = null;
+		// A null sequence passes an empty media name.
+		var mediaFilePath = LORPath.ResolveFilePath(sequenceInfo?.MediaFile ?? string.Empty, PathIds.SongLibraryPath);
+		if (!string.IsNullOrEmpty(mediaFilePath)) 
+		{
+			loadImage = LoadMediaArtwork(mediaFilePath);
+		}
+		return (mediaFilePath, loadImage);
+	}
+
+	private byte[]? LoadMediaArtwork(string c) 
+	{
+		if (File.Exists(c)) 
+		{
+			try
+			{
+				var t = new Track(c, (IProgress<float>?)null, true);
+				// Only the first embedded picture is used. This is null when the track has none.
+				var bytes = t.EmbeddedPictures.FirstOrDefault()?.PictureData;
+				return bytes;
+			}
+			catch (Exception reason) 
+			{
+				Logger?.LogWarning(reason, ": Error reading artwork file: {0}", c);
+			}
+		}
+		return null;
+	}
+
+	private void OnSequenceFileChanged(object? sender, SeqeunceFileChangedEventArgs c) 
+	{
+		// An uncached path gets a fresh entry. A cached one is updated and the same instance kept.
+		_cache.AddOrUpdate(c.Filepath, OnGetSeqeunceMeta, OnRefreshSeqeunceMeta);
+	}
+}
