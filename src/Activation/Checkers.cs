@@ -46,6 +46,11 @@ namespace ShowContent
     class ShowContentCheck : ShowCheckBase
     {
         private readonly Show _show;
+        public ShowContentCheck(Show show) : base(CheckIDPrefix.CIDP_LOAD_SHOW_FILE, show.Filepath)
+        {
+            _show = show;
+        }
+
         public Show GetShow() => _show;
 
         /// <summary>
@@ -261,6 +266,11 @@ namespace SequenceFile
     class SequenceFileCheck : ShowCheckBase
     {
         private readonly Sequence _sequence;
+        public SequenceFileCheck(Sequence sequence) : base(CheckIDPrefix.CIDP_SEQUENCE_FILE_EXISTS, sequence.Filepath)
+        {
+            _sequence = sequence;
+        }
+
         public Sequence GetSequence() => _sequence;
         public override string Description => "Sequence Playback: " + GetSequence().Filepath;
 

@@ -11,20 +11,10 @@ namespace InteractiveGroupExtensions
         /// round trip.
         /// </summary>
         public static InteractiveGroupType ParseGroupType(this string typeName)
-            => typeName switch
-            {
-                ZenriVel.DotNetShared.Resources.SoundboardType => InteractiveGroupType.Soundboard,
-                ZenriVel.DotNetShared.Resources.MagicToyType => InteractiveGroupType.MagicToy,
-                _ => InteractiveGroupType.Jukebox
-            };
+            => typeName.ToInteractiveGroupType();
 
         public static string ToTypeName(this InteractiveGroupType type)
-            => type switch
-            {
-                InteractiveGroupType.Soundboard => ZenriVel.DotNetShared.Resources.SoundboardType,
-                InteractiveGroupType.MagicToy => ZenriVel.DotNetShared.Resources.MagicToyType,
-                _ => ZenriVel.DotNetShared.Resources.JukeboxType
-            };
+            => type.ToInteractiveGroupTypeName();
 
         /// <summary>
         /// Soundboard and Jukebox both use musical playlists, and only MagicToy uses animations.

@@ -62,6 +62,9 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
     private readonly ControllerSetupController _setupController;
     private readonly JsonSettingsManager<TraySettings> _traySettings;
     private readonly MobileCloudController _mobileCloudController;
+    private readonly RestApiController _restApiController;
+    private readonly TimecodeController _timecodeController;
+    private readonly OscController _oscController;
 
     public string VersionString => _versionString;
 
@@ -201,18 +204,18 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         _lorSerialPortSpeed = BuildLorSerialPortSpeedList();
 
         _mobileCloudController = new MobileCloudController(LogUtils.Instance.LogFactory?.CreateLogger<MobileCloudController>(), this);
+        _restApiController = new RestApiController(LogUtils.Instance.LogFactory?.CreateLogger<RestApiController>(), this, _playerEvents);
+        _timecodeController = new TimecodeController(TraySettings.Settings, PlayerLog, Outputs, _playerEvents);
 
-        // The listener starts here only when OSC is enabled at startup. Later toggles go through
-        // OnOscSettingChanged.
-        if (TraySettings.Settings.OscEnabled)
-            StartOscListener();
+        // OscController starts the listener when OSC is enabled and restarts it on every OSC
+        // setting change.
+        _oscController = new OscController(LogUtils.Instance.LogFactory?.CreateLogger<OscController>(), this, _playerEvents);
 
         Previews.CreateWatcher();
         // Event subscriptions come last so no handler can fire against a half-built controller.
-        // DisposeAsync removes the same three handlers.
+        // DisposeAsync removes the same two handlers.
         NetworkPreferences.OnRegistryUpdated += ReRun;
         LORActivation.ActivationUpdate += LORActivation_ActivationUpdate;
-        TraySettings.Settings.OscSettingChanged += OnOscSettingChanged;
     }
 
     private ILogger? _logs => _logger;
@@ -254,6 +257,7 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
     public ControllerSetupController SetupController => _setupController;
     public JsonSettingsManager<TraySettings> TraySettings => _traySettings;
     public MobileCloudController MobileCloudController => _mobileCloudController;
+    public TimecodeController TimecodeController => _timecodeController;
 
     public List<LORSerialPortSpeedInfo> LORSerialPortSpeeds => _lorSerialPortSpeed;
 
@@ -292,9 +296,9 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
             var description = NetworkPreferences.ToSpeedDesc((LORNetworkSpeed) o);
 
             // Only the two end speeds get a suffix, marking the slowest and fastest choices.
-            if ((LORNetworkSpeed) o == LORNetworkSpeed.S_57600)
+            if ((LORNetworkSpeed) o == LORNetworkSpeed.Speed57600)
                 description += " " + Resources.Slowest;
-            else if ((LORNetworkSpeed) o == LORNetworkSpeed.S_2000000)
+            else if ((LORNetworkSpeed) o == LORNetworkSpeed.Speed2000000)
                 description += " " + Resources.Fastest;
 
             lorSerialPortSpeed.Add(new LORSerialPortSpeedInfo((LORNetworkSpeed) o,description));
@@ -653,12 +657,14 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         // Events are unhooked before the listeners are stopped, so an activation, registry or OSC
         // setting change cannot restart a listener during teardown.
         await MobileCloudController.DisposeAsync();
+        await _restApiController.DisposeAsync();
 
         NetworkPreferences.OnRegistryUpdated -= ReRun;
         LORActivation.ActivationUpdate -= LORActivation_ActivationUpdate;
-        TraySettings.Settings.OscSettingChanged -= OnOscSettingChanged;
 
+        _oscController.Dispose();
         StopOscListener();
+        _timecodeController.Dispose();
 
         ShowPlayerController.Dispose();
         NetworksController.Dispose();

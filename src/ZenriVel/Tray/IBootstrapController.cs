@@ -1,35 +1,17 @@
-using ZenriVel.Click2CallClient;
 using ZenriVel.DotNetShared;
 using ZenriVel.DotNetShared.Activation;
-using ZenriVel.DotNetShared.INetworkInterface;
-using ZenriVel.DotNetShared.Notifications;
 using ZenriVel.DotNetShared.Online;
 using ZenriVel.DotNetShared.Shows;
-using ZenriVel.DotNetShared.TestConsole;
-using ZenriVel.Utilities;
 using ZenriVel.Preview;
-using ZenriVel.SequencerLib;
-using ZenriVel.Shared;
 using ZenriVel.Tray.License;
-using ZenriVel.Tray.NetworksControl;
 using ZenriVel.Tray.SDCards;
-using ZenriVel.Tray.SequencerSettings;
-using ZenriVel.Tray.SequencesControl;
 using ZenriVel.Tray.Settings;
 using ZenriVel.Tray.Shows;
-using ZenriVel.Tray.ShowsControl;
-using ZenriVel.Tray.ShowsControl.NextShowsControl;
-using ZenriVel.Tray.ShowsControl.PlaylistInfoControl;
-using ZenriVel.Tray.SystemTray;
 using ZenriVel.Tray.TestConsole;
-using ZenriVel.Tray.TestControls;
-using ZenriVel.Tray.TestControls.BlobControl;
-using ZenriVel.Tray.TestControls.PreviewControl;
 using System.Collections.Generic;
 
 using PlayerLib = ZenriVel.PlayerLib;
 using PlayerLibComm = ZenriVel.PlayerLib.Comm;
-using ZenriVel.DotNetShared.Services;
 using ZenriVel.PlayerLib;
 using ZenriVel.PlayerLib.Comm;
 using Microsoft.Extensions.Logging;
@@ -85,5 +67,6 @@ namespace ZenriVel.Tray
         /// </summary>
         List<LORSerialPortSpeedInfo> LORSerialPortSpeeds { get; }
         MobileCloudController MobileCloudController { get; }
+        TimecodeController TimecodeController { get; }
     }
 }

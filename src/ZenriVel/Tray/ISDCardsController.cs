@@ -1,13 +1,9 @@
-using ZenriVel.Click2CallClient;
 using ZenriVel.DotNetShared.Shows;
 using ZenriVel.PlayerLib;
-using ZenriVel.Shared;
-using ZenriVel.SongNetwork.Data;
 using ZenriVel.Tray.Networks;
 using ZenriVel.Tray.Shows;
 using System;
 using ZenriVel.DotNetShared;
-using ZenriVel.Tray.NetworksControl;
 
 namespace ZenriVel.Tray
 {

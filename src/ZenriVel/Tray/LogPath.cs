@@ -14,7 +14,7 @@ public static class LogPath
 	/// </summary>
 	private static readonly Lazy<string> _logsDirectory = new Lazy<string>(delegate
 	{
-		string directoryOrDefault = RALLEREXPath.Instance.GetDirectoryOrDefault(PathIds.LogsFolder);
+		string directoryOrDefault = LORPath.Instance.GetDirectoryOrDefault(PathIds.LogsFolder);
 		if (!Directory.Exists(directoryOrDefault))
 		{
 			Directory.CreateDirectory(directoryOrDefault);

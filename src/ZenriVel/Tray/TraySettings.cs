@@ -1,4 +1,5 @@
 using ZenriVel.DotNetShared;
+using ZenriVel.PlayerLib.Timecode;
 
 namespace ZenriVel.Tray;
 
@@ -23,6 +24,11 @@ public class TraySettings
   /// Event fired when osc setting changed.
   /// </summary>
   public event EventHandler? OscSettingChanged;
+
+  /// <summary>
+  /// Event fired when a REST API setting changed.
+  /// </summary>
+  public event EventHandler? RestApiSettingsChanged;
 
   #endregion Events
 
@@ -131,6 +137,8 @@ public class TraySettings
   private bool oscEnabled;
   private string? oscIpAddress;
   private int oscPort;
+  private bool restApiEnabled;
+  private int restApiPort;
   private DirectorKind directorKind;
   private DirectorGen directorGen;
   private List<int> directorPorts;
@@ -147,6 +155,7 @@ public class TraySettings
     audioVolume = 50;
     masterDimmer = 100;
     oscPort = 8000;
+    restApiPort = 8080;
     directorGen = DirectorGen.G4;
     directorPorts = new();
   }
@@ -206,4 +215,52 @@ public class TraySettings
       }
     }
   }
+
+  /// <summary>
+  /// Get/sets whether the REST API server is enabled.
+  /// </summary>
+  public bool RestApiEnabled
+  {
+    get => restApiEnabled;
+    set
+    {
+      if (restApiEnabled != value)
+      {
+        restApiEnabled = value;
+        RestApiSettingsChanged?.Invoke(this, EventArgs.Empty);
+      }
+    }
+  }
+
+  /// <summary>
+  /// REST API port.
+  /// </summary>
+  public int RestApiPort
+  {
+    get => restApiPort;
+    set
+    {
+      if (restApiPort != value)
+      {
+        restApiPort = value;
+        RestApiSettingsChanged?.Invoke(this, EventArgs.Empty);
+      }
+    }
+  }
+
+  #region Timecode sync
+
+  public FrameRate SyncLeaderFrameRate { get; set; } = FrameRate.Fps30;
+  public bool SyncLeaderArtNetEnabled { get; set; }
+  public string? SyncLeaderArtNetIpAddress { get; set; }
+  public bool SyncLeaderLtcEnabled { get; set; }
+  public string? SyncLeaderLtcDevice { get; set; }
+  public FrameRate SyncFollowerFrameRate { get; set; } = FrameRate.Fps30;
+  public bool SyncFollowerArtNetEnabled { get; set; }
+  public string? SyncFollowerArtNetIpAddress { get; set; }
+  public bool SyncFollowerLtcEnabled { get; set; }
+  public string? SyncFollowerLtcDevice { get; set; }
+  public int SyncFollowTimeOut { get; set; } = 5;
+
+  #endregion Timecode sync
 }

@@ -28,9 +28,9 @@ namespace ZenriVel.Tray.License
 
         public ILogger Logger => LoggerN;
 
-        public ILORActivation RALLEREXActivation => BootstrapController.RALLEREXActivation;
+        public ILORActivation LORActivation => BootstrapController.LORActivation;
 
-        public string RALLEREXStoreUrl => RALLEREXStoreUrlV;
+        public string LORStoreUrl => RALLEREXStoreUrlV;
 
     }
 }

@@ -9,7 +9,6 @@ using ZenriVel.DotNetShared.SRP;
 using ZenriVel.Tray.Networks;
 using ZenriVel.Tray.ShowControl;
 using ZenriVel.Tray.TestConsole;
-using ZenriVel.UI.Controls.MenuControl;
 using ZenriVel.UI.Threading;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;

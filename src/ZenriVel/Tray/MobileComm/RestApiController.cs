@@ -138,7 +138,7 @@ public sealed class RestApiController : IAsyncDisposable
 
         player.MapPut("/stop", async (string stopOption) =>
         {
-            if (bootstrapController.ShowPlayerController.Status.PlayerMode != PlayerMode.End && Enum.TryParse(stopOption, true, out StopOption stopOptionValue))
+            if (bootstrapController.ShowPlayerController.Status.PlayerMode != PlayerMode.Disabled && Enum.TryParse(stopOption, true, out StopOption stopOptionValue))
             {
                 await UIDispatcher.QueueActionAsync(() => bootstrapController.ShowPlayerController.Stop(stopOptionValue));
                 return Results.Ok();

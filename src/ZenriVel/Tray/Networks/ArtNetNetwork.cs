@@ -1,3 +1,5 @@
+using static ZenriVel.UI.Properties.Resources;
+
 namespace ZenriVel.Tray.Networks;
 
 /// <summary>

@@ -1,5 +1,6 @@
 using ZenriVel.DotNetShared;
 using ZenriVel.UI.Properties;
+using static ZenriVel.UI.Properties.Resources;
 
 namespace ZenriVel.Tray.Networks;
 

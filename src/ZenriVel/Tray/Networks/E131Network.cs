@@ -1,3 +1,5 @@
+using static ZenriVel.UI.Properties.Resources;
+
 namespace ZenriVel.Tray.Networks;
 
 public sealed class E131Network : IPNetwork, IDmxNetwork, IEquatable<E131Network>

@@ -1,5 +1,4 @@
 using ZenriVel.DotNetShared;
-using ZenriVel.DotNetShared.Networks;
 using ZenriVel.Tray.ControllerSetup;
 
 namespace ZenriVel.Tray.Networks

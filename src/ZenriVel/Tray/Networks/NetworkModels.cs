@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ZenriVel.DotNetShared;
-using ZenriVel.DotNetShared.Json;
-using ZenriVel.DotNetShared.Utils;
 using ZenriVel.UI.Properties;
 using System.ComponentModel;
 using System.Net.NetworkInformation;

@@ -608,7 +608,7 @@ namespace ZenriVel.Tray.Networks
                 DmxTransport.Serial,
                 network.Adapter,
                 network.AdapterProtocol,
-                DmxIPAddressType.Multicast, string.Empty, 0, false, network.Name);
+                IPAddressType.Multicast, string.Empty, 0, false, network.Name);
         }
 
         private static NetworkPrefDMX GetDmxPreferences(E131Network network)

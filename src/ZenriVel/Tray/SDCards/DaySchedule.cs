@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.ComponentModel;
 using System.Globalization;
 
 namespace ZenriVel.Tray.SDCards;

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.ComponentModel;
 using ZenriVel.DotNetShared;
 
 namespace ZenriVel.Tray.SDCards;
@@ -6,21 +7,21 @@ public partial class DirectorPort : ObservableObject
 {
 	#region Member variables
 	[ObservableProperty]
-	[AlsoNotifyChangeFor(nameof(DirectorName))]
+	[NotifyPropertyChangedFor(nameof(DirectorName))]
 	private int _directorNumber;
 	[ObservableProperty]
-	[AlsoNotifyChangeFor(nameof(NetworkDesc))]
-	[AlsoNotifyChangeFor(nameof(SpeedDesc))]
+	[NotifyPropertyChangedFor(nameof(NetworkDesc))]
+	[NotifyPropertyChangedFor(nameof(SpeedDesc))]
 	private PortProtocol _portProtocol;
 	[ObservableProperty]
 	private int _portNumber;
 	[ObservableProperty]
-	[AlsoNotifyChangeFor(nameof(SpeedDesc))]
+	[NotifyPropertyChangedFor(nameof(SpeedDesc))]
 	private LORNetworkSpeed _portSpeed;
 	[ObservableProperty]
 	private string _comment = null!;
 	[ObservableProperty]
-	[AlsoNotifyChangeFor(nameof(NetworkDesc))]
+	[NotifyPropertyChangedFor(nameof(NetworkDesc))]
 	private int _sequenceNetwork;
 	[ObservableProperty]
 	private bool _requiresELOR;

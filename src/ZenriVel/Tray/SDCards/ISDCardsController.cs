@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using ZenriVel.Tray.Shows;
-using ZenriVel.SongNetwork.Data;
 using ZenriVel.Tray.Networks;
 using Microsoft.Win32;
-using ZenriVel.Shared;
 using System.Threading;
 using System.Threading.Tasks;
 using ZenriVel.PlayerLib;
-using ZenriVel.Click2CallClient;
 
 namespace ZenriVel.Tray.SDCards
 {

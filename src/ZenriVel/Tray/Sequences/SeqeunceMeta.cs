@@ -56,14 +56,14 @@ namespace ZenriVel.Tray.Sequences
         /// <summary>
         /// Bindings on MediaFileMissing refresh when either of its inputs changes.
         /// </summary>
-        [AlsoNotifyChangeFor(nameof(MediaFileMissing))]
+        [NotifyPropertyChangedFor(nameof(MediaFileMissing))]
         [ObservableProperty]
         private bool isAnimation;
 
         [ObservableProperty]
         private bool fileExists;
 
-        [AlsoNotifyChangeFor(nameof(MediaFileMissing))]
+        [NotifyPropertyChangedFor(nameof(MediaFileMissing))]
         [ObservableProperty]
         private bool mediaFileExists;
 

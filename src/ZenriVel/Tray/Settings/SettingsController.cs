@@ -26,8 +26,8 @@ public sealed partial class SettingsController : ObservableObject, ISettingsCont
             _BootstrapController.TraySettings.Settings.VideoPlaybackOptions == VideoPlaybackOptions.FullScreen;
     }
 
-    public bool SupportsVideo => _BootstrapController.RALLEREXActivation.SupportsVideo;
-    public bool SupportsFullScreenVideo => _BootstrapController.RALLEREXActivation.SupportsFullScreenVideo;
+    public bool SupportsVideo => _BootstrapController.LORActivation.SupportsVideo;
+    public bool SupportsFullScreenVideo => _BootstrapController.LORActivation.SupportsFullScreenVideo;
     public int CommListenerPort
     {
         get => _BootstrapController.NetworkPreferences.CommListenerPort;
@@ -42,7 +42,7 @@ public sealed partial class SettingsController : ObservableObject, ISettingsCont
     public bool OldMCP
     {
         // Reads only network entry 0; a missing entry reads as false.
-        get => _BootstrapController.NetworkPreferences.GetRallerexNetworkInfo(0)?.OldMCP == true;
+        get => _BootstrapController.NetworkPreferences.GetLorNetworkInfo(0)?.OldMCP == true;
         set => _BootstrapController.NetworkPreferences.UpdateOldMCP(value);
     }
 
@@ -68,14 +68,14 @@ public sealed partial class SettingsController : ObservableObject, ISettingsCont
         set => _BootstrapController.TraySettings.Settings.DisplayNumber = value;
     }
 
-    public ILORActivation RALLEREXActivation => _BootstrapController.RALLEREXActivation;
+    public ILORActivation RALLEREXActivation => _BootstrapController.LORActivation;
 
     /// <summary>
     /// A folder with no configured directory comes back as an empty string, never null.
     /// </summary>
-    public string SequenceFolder => _BootstrapController.RALLEREXPath.GetDirectory(PathIds.SequenceProfile) ?? string.Empty;
-    public string MediaFolder => _BootstrapController.RALLEREXPath.GetDirectory(PathIds.Media) ?? string.Empty;
-    public string CommonDataFolder => _BootstrapController.RALLEREXPath.GetDirectory(PathIds.CommonData) ?? string.Empty;
+    public string SequenceFolder => _BootstrapController.LORPath.GetDirectory(PathIds.SequenceProfile) ?? string.Empty;
+    public string MediaFolder => _BootstrapController.LORPath.GetDirectory(PathIds.Media) ?? string.Empty;
+    public string CommonDataFolder => _BootstrapController.LORPath.GetDirectory(PathIds.CommonData) ?? string.Empty;
 
     public VideoPlaybackOptions VideoPlaybackOption
     {

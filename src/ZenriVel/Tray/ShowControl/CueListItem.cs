@@ -1,4 +1,3 @@
-using ZenriVel.UI.Models;
 using ZenriVel.UI.Properties;
 
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -16,7 +15,7 @@ public partial class CueListItem : ObservableObject
     /// Changing the number also raises Title's change notice, since Title is built from it.
     /// </summary>
     [ObservableProperty]
-    [AlsoNotifyChangeFor(nameof(Title))]
+    [NotifyPropertyChangedFor(nameof(Title))]
     private int number;
 
     [ObservableProperty]
@@ -27,7 +26,7 @@ public partial class CueListItem : ObservableObject
     /// changes.
     /// </summary>
     [ObservableProperty]
-    [AlsoNotifyChangeFor(nameof(IsPlaying))]
+    [NotifyPropertyChangedFor(nameof(IsPlaying))]
     private IPlaybackItem? playItem;
 
     public CueListItem(Cue cue)

@@ -1,4 +1,3 @@
-using ZenriVel.DotNetShared.Communication;
 using ZenriVel.PlayerLib;
 
 namespace ZenriVel.Tray.ShowControl

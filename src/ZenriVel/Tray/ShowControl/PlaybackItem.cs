@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Text.Json.Serialization;
 using CommunityToolkit.Mvvm.ComponentModel;
 
-using ZenriVel.DotNetShared.Serialization;
 using ZenriVel.PlayerLib;
 using ZenriVel.Tray.Sequences;
 

@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LORPlayerLib.PlaybackControl;
-using LORPlayerLib.Scheduling;
-using LORSequencerLib;
-using LORSequencerLib.Models;
 
 namespace ZenriVel.Tray.ShowControl;
 

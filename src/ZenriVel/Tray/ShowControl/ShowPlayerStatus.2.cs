@@ -2,10 +2,11 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ZenriVel.DotNetShared;
 using ZenriVel.DotNetShared.Shows;
-using ZenriVel.DotNetShared.Threading;
+using ZenriVel.UI.Threading;
 using ZenriVel.PlayerLib;
 using ZenriVel.Tray.Sequences;
 using Microsoft.Extensions.Logging;
@@ -52,6 +53,8 @@ internal sealed partial class ShowPlayerStatus : ObservableObject, IShowPlayerSt
     private bool hasVideoMedia;
 
 
+    private readonly ShowPlayerEvent scheduledShow = new();
+    private readonly ShowPlayerEvent onDemandShow = new();
     private readonly ObservableCollection<IShowPlayerEvent> upcomingShows = new();
     private readonly PlaybackQueue playingQueue = new();
     private readonly PlaybackQueue upcomingQueue = new();
@@ -100,6 +103,8 @@ internal sealed partial class ShowPlayerStatus : ObservableObject, IShowPlayerSt
     }
 
     public bool HasActiveShow => string.IsNullOrEmpty(ActiveShow.Filepath) == false;
+    public IShowPlayerEvent ScheduledShow => this.scheduledShow;
+    public IShowPlayerEvent OnDemandShow => this.onDemandShow;
     public ReadOnlyObservableCollection<IShowPlayerEvent> UpcomingShows { get; }
     public IPlaybackQueue PlayingQueue => this.playingQueue;
     public IPlaybackQueue UpcomingQueue => this.upcomingQueue;
@@ -129,6 +134,9 @@ internal sealed partial class ShowPlayerStatus : ObservableObject, IShowPlayerSt
             // This is false when no show is active, because a null ActiveShow compares unequal to
             // OnDemand.
             this.OnDemandShowActive = e.ActiveShow?.Monitoring.ScheduleType == ScheduleType.OnDemand;
+            // Each of the two show events is one instance, synced in place, so listeners stay bound.
+            this.scheduledShow.SyncShowEvent(this.OnDemandShowActive ? null : e.ActiveShow);
+            this.onDemandShow.SyncShowEvent(this.OnDemandShowActive ? e.ActiveShow : null);
             this.playingQueue.SyncPlaybackQueue(e.NowPlaying, this.sequenceMetaProvider);
             this.upcomingQueue.SyncPlaybackQueue(e.QueuedToPlay, this.sequenceMetaProvider);
 

@@ -1,5 +1,4 @@
 using ZenriVel.DotNetShared;
-using ZenriVel.DotNetShared.Networks;
 using ZenriVel.FTDI;
 using ZenriVel.PlayerLib;
 using ZenriVel.PlayerLib.Comm;

@@ -51,6 +51,11 @@ namespace ZenriVel.Tray.Shows
             this.RefreshMetaInformation();
         }
 
+        public Playlist(ISequenceMetaProvider sequenceMetaProvider, PlaylistType type, string name)
+            : this(sequenceMetaProvider, type, name, Enumerable.Empty<Sequence>())
+        {
+        }
+
         public Playlist(Playlist other)
         {
             _name = string.Empty;

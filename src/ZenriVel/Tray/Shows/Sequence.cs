@@ -1,5 +1,4 @@
 using ZenriVel.Tray.Sequences;
-using LORDotNetShared;
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -34,6 +34,18 @@ public sealed partial class Show : ObservableObject, IEquatable<Show>
         ScheduleEntries.CollectionChanged += ScheduleEntries_CollectionChanged;
     }
 
+    public Show(ISequenceMetaProvider sequenceMetaProvider)
+        : this(Guid.NewGuid(), sequenceMetaProvider, Enumerable.Empty<ShowScheduleEntry>())
+    {
+    }
+
+    public Show(ISequenceMetaProvider sequenceMetaProvider, ScheduledShow scheduledShow)
+        : this(scheduledShow.Show.Id, sequenceMetaProvider, scheduledShow.ScheduleEntries.Select(e => new ShowScheduleEntry(e)))
+    {
+        Filepath = scheduledShow.Show.Filepath;
+        IsActive = scheduledShow.IsActive;
+    }
+
     public Guid Id { get; }
 
     public string? Filepath

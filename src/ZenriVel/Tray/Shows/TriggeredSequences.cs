@@ -45,7 +45,7 @@ namespace ZenriVel.Tray.Shows
             // network 0, unit 1, input 1.
             this.playlist = new(
                 sequenceMetaProvider,
-                InteractiveGroupTypeExtensions.GetPlaylistType(type),
+                type.GetPlaylistType(),
                 ZenriVel.UI.Properties.Resources.SequencesTitle);
             this.trigger = new();
         }
@@ -75,7 +75,7 @@ namespace ZenriVel.Tray.Shows
         {
             this.playlist = new(
                 sequenceMetaProvider,
-                InteractiveGroupTypeExtensions.GetPlaylistType(type),
+                type.GetPlaylistType(),
                 ZenriVel.UI.Properties.Resources.SequencesTitle,
                 other.Sequences.Select(x => new Sequence(x)));
             // The trigger's name is copied as the shared trigger reports it.

@@ -127,6 +127,8 @@ public class Verifier
             _checks.Enqueue(check);
     }
 
+    internal void AddChecker(ShowCheckBase check) => EnqueueCheck(check);
+
     /// <summary>
     /// A null result is dropped. Every other result is stored, but only warnings and errors raise
     /// ResultAdded, on the thread running PerformChecks.

@@ -6,6 +6,7 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using ZenriVel.DotNetShared;
 using ZenriVel.DotNetShared.NameIdCollection;
 using ZenriVel.Preview;
@@ -15,6 +16,7 @@ using ZenriVel.UI;
 using ZenriVel.UI.Properties;
 using ZenriVel.UI.Threading;
 using Microsoft.Extensions.Logging;
+using JetBrains.Annotations;
 
 namespace ZenriVel.Tray.TestConsole;
 
@@ -321,7 +323,7 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
     /// </summary>
     /// <param name="command">The message sent, below are valid commands</param>
     /// <param name="data">The data payload for the message</param>
-    internal ResponseMessage? HandleRequest(string command, JsonElement data)
+    internal ResponseMessage? RunCommand(string command, JsonElement data)
     {
         ResponseMessage? responseMessage = null;
         

@@ -4,17 +4,17 @@ using ZenriVel.DotNetShared;
 namespace ZenriVel.Tray;
 
 [DebuggerDisplay("{Name}")]
-public sealed class RALLEREXSerialPortSpeedInfo
+public sealed class LORSerialPortSpeedInfo
 {
-	private readonly RALLEREXNetworkSpeed _speed;
+	private readonly LORNetworkSpeed _speed;
 
 	private readonly string _name;
 
-	public RALLEREXNetworkSpeed Speed => _speed;
+	public LORNetworkSpeed Speed => _speed;
 
 	public string Name => _name;
 
-	public RALLEREXSerialPortSpeedInfo(RALLEREXNetworkSpeed speed, string name)
+	public LORSerialPortSpeedInfo(LORNetworkSpeed speed, string name)
 	{
 		_speed = speed;
 		_name = name;
@@ -26,7 +26,7 @@ public sealed class RALLEREXSerialPortSpeedInfo
 	/// </summary>
 	public override bool Equals(object? obj)
 	{
-		return Speed == (obj as RALLEREXSerialPortSpeedInfo)?.Speed;
+		return Speed == (obj as LORSerialPortSpeedInfo)?.Speed;
 	}
 
 	public override int GetHashCode()

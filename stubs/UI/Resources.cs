@@ -1,0 +1,71 @@
+// Stand-in for the maker's UI resource strings (ZenriVel.UI.Properties.Resources): plain
+// English text for each string the tray reads.
+namespace ZenriVel.UI.Properties;
+
+public static class Resources
+{
+    public const string BootstrapProgress_DownloadData = "Downloading online data";
+    public const string BootstrapProgress_MasterDataLoad = "Loading master data";
+    public const string BootstrapProgress_ShellCommandsLoad = "Loading shell commands";
+    public const string BootstrapProgress_NetworksLoad = "Loading networks";
+    public const string BootstrapProgress_NetworkOutputsLoad = "Starting network outputs";
+    public const string BootstrapProgress_StartCommListener = "Starting comm listener";
+    public const string BootstrapProgress_SettingsController = "Loading settings";
+    public const string BootstrapProgress_SequencerSettings = "Loading sequencer settings";
+    public const string BootstrapProgress_ScheduleSettings = "Loading schedule";
+    public const string BootstrapProgress_TestConsoleController = "Loading test console";
+    public const string BootstrapProgress_NetworksController = "Loading networks controller";
+    public const string BootstrapProgress_SequencesController = "Loading sequences";
+    public const string BootstrapProgress_ShowsController = "Loading shows";
+    public const string BootstrapProgress_ShowPlayerController = "Loading show player";
+    public const string BootstrapProgress_LicenseController = "Loading license";
+    public const string Slowest = "(slowest)";
+    public const string Fastest = "(fastest)";
+    public const string ShowSection_Startup = "Startup";
+    public const string ShowSection_Shutdown = "Shutdown";
+    public const string ShowSection_Animation = "Animation";
+    public const string ShowSection_Musical = "Musical";
+    public const string ShowSection_Background = "Background";
+    public const string SequencesTitle = "Sequences";
+    public const string InteractiveGroupJukeboxTitle = "Jukebox";
+    public const string InteractiveGroupSoundboardTitle = "Soundboard";
+    public const string InteractiveGroupMagicToyTitle = "Magic Toy";
+    public const string ScheduleConflictReversedTimeFmt = "The start time {0} is after the end time {1}.";
+    public const string ScheduleConflictReversedDates = "The start date {0} is after the end date {1}.";
+    public const string ScheduleConflictStartTime = "The start time {0} falls within show {1} ({2}).";
+    public const string ScheduleConflictEndTime = "The end time {0} falls within show {1} ({2}).";
+    public const string CueItemTitle = "{0}. {1}";
+    public const string SDCardShowName = "Show {0}";
+    public const string LastModifiedDate = "Last modified {0}";
+    public const string SDCardConfigTooShort = "The configuration file is too short.";
+    public const string SDCardCannotReadHeader = "The configuration header cannot be read.";
+    public const string SDCardMissingFileVersion = "The configuration has no file version.";
+    public const string SDCardInvalidFileVersion = "The configuration file version is not valid.";
+    public const string SDCardCreatedWithLaterVersion = "The configuration was created with a later version.";
+    public const string SDCardInvalidBufferLength = "The header buffer length is not valid.";
+    public const string SDCardInvalidFormatCode = "The header format code is not valid.";
+    public const string SDCardInvalidPlayType = "The header play type is not valid.";
+    public const string SDCardInvalidScheduleType = "The header schedule type is not valid.";
+    public const string SDCardInvalidBetweenShowOption = "The header between-shows option is not valid.";
+    public const string SDCardInvalidCardNumber = "The selected card number is not valid.";
+    public const string CommunicationStatus_Pending = "Pending";
+    public const string NetworkStatusConnected = "Connected";
+    public const string NetworkStatusVerifyConnector = "Verify the connector";
+    public const string NetworkStatusVerifyIP = "Verify the IP address";
+    public const string LOREnhanced = "Enhanced";
+    public const string DmxUniverse = "DMX Universe";
+    public const string P2P = "DMX Universe (IP)";
+    public const string WhichDmx = "";
+    public const string RawDmxDesc = "Raw DMX";
+    public const string EnttecProDmxDesc = "Enttec Pro";
+    public const string On = "On";
+    public const string Off = "Off";
+    public const string AllOn = "All On";
+    public const string AllOff = "All Off";
+    public const string AllOnWhite = "All On (White)";
+    public const string Red = "Red";
+    public const string Green = "Green";
+    public const string Blue = "Blue";
+    public const string White = "White";
+    public const string TestColorCycle = "Color Cycle";
+}
