@@ -1,6 +1,8 @@
 using Microsoft.Extensions.Logging.Abstractions;
 using ZenriVel.DotNetShared;
+using ZenriVel.DotNetShared.Activation;
 using ZenriVel.PlayerLib;
+using ZenriVel.PlayerLib.Comm;
 using ZenriVel.UI.Threading;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -56,6 +58,9 @@ public sealed class TrayFixture : IAsyncDisposable
     {
         if (Bootstrap != null)
             await Bootstrap.DisposeAsync();
+        if (LORActivation.Instance.IsActivated)
+            LORActivation.Instance.SetForTest(false);
+        Outputs.Instance.LightsOff();
         try
         {
             Directory.Delete(DataFolder, true);
