@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ZenriVel.DotNetShared.Shows;
 using ZenriVel.Tray.Sequences;
@@ -238,6 +239,18 @@ namespace ZenriVel.Tray.Shows
             foreach (Sequence sequence in c)
             {
                 sequence.Meta = _sequenceMetaProvider.GetSequenceMeta(sequence.Filepath);
+                // Meta values arrive later on the UI dispatcher (and again when the file changes),
+                // so timing is redone whenever a duration changes.
+                sequence.Meta.PropertyChanged -= OnMetaPropertyChanged;
+                sequence.Meta.PropertyChanged += OnMetaPropertyChanged;
+            }
+        }
+
+        private void OnMetaPropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(SeqeunceMeta.Duration))
+            {
+                UpdateSequenceTiming();
             }
         }
 

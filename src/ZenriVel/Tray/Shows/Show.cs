@@ -171,12 +171,14 @@ public sealed partial class Show : ObservableObject, IEquatable<Show>
     public ScheduledShow AsScheduledShow()
     {
         // A null name or path becomes an empty string. The summary is stamped with the current
-        // local time, and schedule dates keep only their date part.
+        // local time, and schedule dates keep only their date part. An end of 24:00 becomes
+        // TimeOnly.MaxValue, the shared entry's end of day.
         return new ScheduledShow(new ShowInfo(Id, Name ?? string.Empty, Filepath ?? string.Empty), IsActive,
             DateTime.Now, ScheduleEntries.Select(s => new ZenriVel.DotNetShared.Shows.ScheduleEntry(s.Id,
                 s.StartDate is null ? null : DateOnly.FromDateTime(s.StartDate.Value),
                 s.EndDate is null ? null : DateOnly.FromDateTime(s.EndDate.Value),
-                TimeOnly.FromTimeSpan(s.StartTime), TimeOnly.FromTimeSpan(s.EndTime),
+                TimeOnly.FromTimeSpan(s.StartTime),
+                s.EndTime == ShowScheduleEntry.MaxTime ? TimeOnly.MaxValue : TimeOnly.FromTimeSpan(s.EndTime),
                 s.DaysOfWeek.ToHashSet())));
     }
 

@@ -77,7 +77,8 @@ public sealed partial class ShowScheduleEntry : ObservableObject, IEquatable<Sho
 		EndDate = entry.EndDate?.ToDateTime(TimeOnly.MinValue, DateTimeKind.Local);
 
 		StartTime = entry.StartTime.ToTimeSpan();
-		EndTime = entry.EndTime.ToTimeSpan();
+		// The shared end of day, TimeOnly.MaxValue, is 24:00 here.
+		EndTime = entry.EndTime == TimeOnly.MaxValue ? MaxTime : entry.EndTime.ToTimeSpan();
 
 		DaysOfWeek = entry.DaysOfWeek;
 	}
