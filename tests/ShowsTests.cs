@@ -121,8 +121,8 @@ public class ShowsTests
         var song = WriteSequence(fixture, "song.lms", 4500, "nomedia.mp3");
         var show = (await fixture.StartAsync()).ShowsController.CreateDefaultShow();
         show.Filepath = fixture.PathOf("Check.show");
-        show.Musical.Sequences.Add(new Shows.Sequence(fixture.PathOf("Sequences", "gone.lms")));
         show.Musical.Sequences.Add(new Shows.Sequence(song));
+        show.Musical.Sequences.Add(new Shows.Sequence(fixture.PathOf("Sequences", "gone.lms")));
         show.Animation.Sequences.Add(new Shows.Sequence(song));
         await TrayFixture.FlushDispatcherAsync();
         var verifier = new Verifier(show);
@@ -135,7 +135,7 @@ public class ShowsTests
         Assert.Contains(results, r => r.MessageNumber == 23 && r.Details!.Contains("gone.lms"));
         Assert.Contains(results, r => r.MessageNumber == 26 && r.Details!.Contains("nomedia.mp3"));
         Assert.Contains(results, r => r.MessageNumber == 33 && r.Severity == ResultSeverity.Warning);
-        Assert.Contains(results, r => r.MessageNumber == 7 && r.Details!.EndsWith("WinEvent.lsq"));
+        Assert.Equal(18, results.Count(r => r.MessageNumber == 7 && r.Details!.EndsWith(".lsq")));
     }
 
     [Fact]
