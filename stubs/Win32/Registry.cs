@@ -58,6 +58,7 @@ internal static class RegistryStore
     private static readonly object Sync = new();
     private static Dictionary<string, Dictionary<string, object>> keys = new(StringComparer.OrdinalIgnoreCase);
     private static string loadedStamp = string.Empty;
+    private static readonly HashSet<string> pending = new(StringComparer.OrdinalIgnoreCase);
     private static readonly Timer Poll = new(_ => CheckFile(), null, 1000, 1000);
 
     /// <summary>Raised with the path of each key whose values changed.</summary>
@@ -71,12 +72,15 @@ internal static class RegistryStore
         return info.Exists ? $"{FilePath}|{info.LastWriteTimeUtc.Ticks}|{info.Length}" : FilePath;
     }
 
-    /// <summary>Reloads when the file changed since it was last read or written here.</summary>
-    private static List<string> Refresh()
+    /// <summary>
+    /// Reloads when the file changed since it was last read or written here; the keys another
+    /// program changed wait for the poll to announce them, whoever read them first.
+    /// </summary>
+    private static void Refresh()
     {
         var stamp = Stamp();
         if (stamp == loadedStamp)
-            return new List<string>();
+            return;
         var old = keys;
         keys = new Dictionary<string, Dictionary<string, object>>(StringComparer.OrdinalIgnoreCase);
         if (File.Exists(FilePath))
@@ -91,8 +95,8 @@ internal static class RegistryStore
         }
 
         loadedStamp = stamp;
-        return old.Keys.Union(keys.Keys, StringComparer.OrdinalIgnoreCase)
-            .Where(k => !Same(old.GetValueOrDefault(k), keys.GetValueOrDefault(k))).ToList();
+        pending.UnionWith(old.Keys.Union(keys.Keys, StringComparer.OrdinalIgnoreCase)
+            .Where(k => !Same(old.GetValueOrDefault(k), keys.GetValueOrDefault(k))));
     }
 
     private static bool Same(Dictionary<string, object>? a, Dictionary<string, object>? b) =>
@@ -112,12 +116,15 @@ internal static class RegistryStore
         {
             try
             {
-                changed = Refresh();
+                Refresh();
             }
             catch (Exception)
             {
                 return;
             }
+
+            changed = pending.ToList();
+            pending.Clear();
         }
 
         changed.ForEach(k => Changed?.Invoke(k));
@@ -172,7 +179,15 @@ internal static class RegistryStore
     public static bool DeleteValue(string path, string name)
     {
         var found = false;
-        Change(path, () => found = keys.TryGetValue(path, out var values) && values.Remove(name));
+        Change(path, () =>
+        {
+            if (!keys.TryGetValue(path, out var values) || !values.ContainsKey(name))
+                return false;
+            // Rebuilt, not Remove: the next new value would take the freed place, and the values
+            // must stay listed in the order they were made, as the registry lists them.
+            keys[path] = new Dictionary<string, object>(values.Where(v => !v.Key.Equals(name, StringComparison.OrdinalIgnoreCase)), StringComparer.OrdinalIgnoreCase);
+            return found = true;
+        });
         return found;
     }
 
