@@ -94,9 +94,11 @@ internal static class RegistryStore
             }
         }
 
+        // A first load, or another data folder, is no edit of the registry.
+        if (loadedStamp.Split('|')[0] == FilePath)
+            pending.UnionWith(old.Keys.Union(keys.Keys, StringComparer.OrdinalIgnoreCase)
+                .Where(k => !Same(old.GetValueOrDefault(k), keys.GetValueOrDefault(k))));
         loadedStamp = stamp;
-        pending.UnionWith(old.Keys.Union(keys.Keys, StringComparer.OrdinalIgnoreCase)
-            .Where(k => !Same(old.GetValueOrDefault(k), keys.GetValueOrDefault(k))));
     }
 
     private static bool Same(Dictionary<string, object>? a, Dictionary<string, object>? b) =>
