@@ -166,8 +166,6 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
                         m_testList.Add(new TestPreviewItem(Resources.Red, m_propClass.OffsetR));
                         m_testList.Add(new TestPreviewItem(Resources.Green, m_propClass.OffsetG));
                         m_testList.Add(new TestPreviewItem(Resources.Blue, m_propClass.OffsetB));
-                        // White is fixed at index 3 rather than taken from a prop offset.
-                        m_testList.Add(new TestPreviewItem(Resources.White, 3));
                         m_testList.Add(new TestPreviewItem(Resources.TestColorCycle, Constants.ColorIndexSpecialCycle));
                         m_testList.Add(new TestPreviewItem(Resources.AllOff, Constants.ColorIndexOff));
                         break;
@@ -178,6 +176,8 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
                         m_testList.Add(new TestPreviewItem(Resources.Red, m_propClass.OffsetR));
                         m_testList.Add(new TestPreviewItem(Resources.Green, m_propClass.OffsetG));
                         m_testList.Add(new TestPreviewItem(Resources.Blue, m_propClass.OffsetB));
+                        // White is fixed at index 3 rather than taken from a prop offset.
+                        m_testList.Add(new TestPreviewItem(Resources.White, 3));
                         m_testList.Add(new TestPreviewItem(Resources.TestColorCycle, Constants.ColorIndexSpecialCycle));
                         m_testList.Add(new TestPreviewItem(Resources.AllOff, Constants.ColorIndexOff));
                         break;
@@ -260,12 +260,12 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
         //turn off any running tests
         Outputs.Instance.LightsOff();
 
+        // Remembered so that a later intensity change can rerun the same test through
+        // RunCurrentTest; Off and a stop are remembered as Off, which reruns nothing.
+        m_lastPropTested = test?.ColorIndex ?? Constants.ColorIndexOff;
+
         //not a valid prop to test, done
         if (m_propClass == null || test is null || test.ColorIndex == Constants.ColorIndexOff) return;
-
-        // Remembered so that a later intensity change can rerun the same test through
-        // RunCurrentTest.
-        m_lastPropTested = test.ColorIndex;
 
         //only run single test (a custom test where all the channels are set to the same value)
         if (test.ColorIndex >= 0)
@@ -340,7 +340,7 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
             case Constants.TestConsoleCommandGetAllPreviewProps:
 
                 //find the id
-                var previewId = data.GetProperty(Constants.TestConsoleCommandPropId).GetString();
+                var previewId = data.TryGetProperty(Constants.TestConsoleCommandPropId, out var previewIdValue) ? previewIdValue.GetString() : null;
 
                 //find the preview by id
                 SetActivePreview(previewId);
@@ -375,7 +375,7 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
                 }
                 
                 //get new prop id
-                var newId = data.GetProperty(Constants.TestConsoleCommandPropId).GetString();
+                var newId = data.TryGetProperty(Constants.TestConsoleCommandPropId, out var newIdValue) ? newIdValue.GetString() : null;
 
                 //find prop in current prop collection
                 SelectedProp = SelectedPreview.Props.FindById(newId);
@@ -530,9 +530,10 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
 
     private void ReloadPreviews()
     {
-        // The selection is kept by id, because the preview objects are replaced on reload.
-        // Clearing it first empties the prop list while the preview list is rebuilt.
-        var currentPreview = SelectedPreview?.Id;
+        // The selection is kept by id, because the preview objects are replaced on reload; with
+        // none, the default preview is taken. Clearing it first empties the prop list while the
+        // preview list is rebuilt.
+        var currentPreview = SelectedPreview?.Id ?? TestConsolePreviewId;
         SelectedPreview = null;
 
         m_previewList.Clear();
