@@ -76,7 +76,7 @@ public sealed class OscMessage
 
     private static string? ReadString(byte[] data, ref int position)
     {
-        var end = Array.IndexOf(data, (byte)0, position);
+        var end = position < data.Length ? Array.IndexOf(data, (byte)0, position) : -1;
         if (end < 0)
             return null;
         var text = Encoding.ASCII.GetString(data, position, end - position);
