@@ -81,9 +81,10 @@ public sealed class NetworkPrefLOR : NetworkPrefBase
         Name = string.Empty;
     }
 
-    public NetworkPrefLOR(string unitComment, int port, LORNetworkSpeed speed, bool enhanced, string name)
+    /// <summary>The name is the slot's ("Regular", "Aux A"...); the comment is the user's name for the network.</summary>
+    public NetworkPrefLOR(string name, int port, LORNetworkSpeed speed, bool enhanced, string comment)
     {
-        Comment = unitComment;
+        Comment = comment;
         PortNumber = port;
         SpeedCode = speed;
         Enhanced = enhanced;
@@ -287,8 +288,8 @@ public sealed class NetworkPreferences : IDisposable
             int Number(string value) => key.GetValue(value) is int i ? i : 0;
             if (name.StartsWith("LOR", StringComparison.Ordinal) && int.TryParse(name[3..], out var network) && network < lorNetworks.Length)
             {
-                lorNetworks[network] = new NetworkPrefLOR(Text("Comment"), Number("Port"),
-                    Enum.Parse<LORNetworkSpeed>(Text("Speed")), Number("Enhanced") != 0, Text("Name")) { OldMCP = oldMcp };
+                lorNetworks[network] = new NetworkPrefLOR(Text("Name"), Number("Port"),
+                    Enum.Parse<LORNetworkSpeed>(Text("Speed")), Number("Enhanced") != 0, Text("Comment")) { OldMCP = oldMcp };
             }
             else if (name.StartsWith("DMX", StringComparison.Ordinal) && int.TryParse(name[3..], out var universe))
             {

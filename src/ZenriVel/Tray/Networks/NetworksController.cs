@@ -783,7 +783,7 @@ namespace ZenriVel.Tray.Networks
 
             // Only a matched port is marked as present. In-use and own-network flags are filled in
             // by the caller.
-            return new SerialPortInfo(portNumber, $"LOR_USB{portNumber} ({comName.Trim()}", speed, true, false, false);
+            return new SerialPortInfo(portNumber, $"LOR_USB{portNumber} ({comName.Trim()})", speed, true, false, false);
         }
 
         #endregion // Private Methods

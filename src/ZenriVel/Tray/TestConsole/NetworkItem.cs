@@ -58,7 +58,7 @@ public class NetworkItem
       // Undefined slots are skipped but still advance i, so the network numbers can have gaps.
       if (definedNetwork is not null && definedNetwork.IsDefined)
       {
-        var description = $"{definedNetwork.Name} ({definedNetwork.PortString} @ {definedNetwork.SpeedString} {definedNetwork.EnhancedString}";
+        var description = $"{definedNetwork.Name} ({definedNetwork.PortString} @ {definedNetwork.SpeedString} {definedNetwork.EnhancedString}".TrimEnd() + ")";
         // For LOR entries the network number is the slot index, while DMX entries use the
         // universe. Numbers may repeat across the two kinds, and DeviceType tells them apart.
         yield return new NetworkItem(description, LORDeviceType.Pro, i);
@@ -69,7 +69,7 @@ public class NetworkItem
     {
       foreach (var definedNetwork in NetworkPreferences.Instance.GetDefinedDmxNetworks())
       {
-        var description = $"Universe {definedNetwork.Universe} ({definedNetwork.ProtocolString}";
+        var description = $"Universe {definedNetwork.Universe} ({definedNetwork.ProtocolString})";
         yield return new NetworkItem(description, LORDeviceType.Generic_DMX, definedNetwork.Universe);
       }
     }
