@@ -1,6 +1,7 @@
 // Replacement for the maker's network preference table (ZenriVel.DotNetShared): the LOR
 // networks and DMX universes, held in memory and kept in the registry stand-in under
 // HKEY_CURRENT_USER\Software\ZenriVel\Networks.
+using System.Collections.Concurrent;
 using Microsoft.Win32;
 using ZenriVel.Tray.Networks;
 
@@ -27,8 +28,8 @@ public enum DmxTransport
 public enum DmxAdapterProtocol
 {
     Raw,
-    EnttecPro,
     Enttec3,
+    EnttecPro = Enttec3,
     OpenDmx,
     Pro
 }
@@ -152,7 +153,8 @@ public sealed class NetworkPreferences : IDisposable
     public static NetworkPreferences Instance { get; } = new();
 
     private readonly NetworkPrefLOR?[] lorNetworks = new NetworkPrefLOR?[16];
-    private readonly SortedDictionary<int, NetworkPrefDMX> dmxNetworks = new();
+    // The 2-second status poll reads the table while the editor writes it.
+    private readonly ConcurrentDictionary<int, NetworkPrefDMX> dmxNetworks = new();
     private readonly RegistryMonitor monitor = new(RegistryHive.CurrentUser, KeyName);
     private int commListenerPort = DefaultCommListenerPort;
     private bool oldMcp;
@@ -230,12 +232,12 @@ public sealed class NetworkPreferences : IDisposable
     {
         if (network < 0 || network >= lorNetworks.Length)
             return null;
-        return lorNetworks[network] ??= new NetworkPrefLOR { OldMCP = oldMcp };
+        return lorNetworks[network] ?? new NetworkPrefLOR { OldMCP = oldMcp };
     }
 
     public NetworkPrefDMX? GetDmxNetworkInfo(int universe) => dmxNetworks.GetValueOrDefault(universe);
 
-    public IEnumerable<NetworkPrefDMX> GetDefinedDmxNetworks() => dmxNetworks.Values.ToList();
+    public IEnumerable<NetworkPrefDMX> GetDefinedDmxNetworks() => dmxNetworks.Values.OrderBy(d => d.Universe).ToList();
 
     public void UpdateLorNetworkInfo(int network, NetworkPrefLOR info)
     {
@@ -262,7 +264,7 @@ public sealed class NetworkPreferences : IDisposable
     public void ClearDmxNetworkInfo(int from, int to)
     {
         for (var universe = from; universe <= to; universe++)
-            dmxNetworks.Remove(universe);
+            dmxNetworks.TryRemove(universe, out _);
         IsDirty = true;
     }
 
