@@ -9,8 +9,11 @@ using ZenriVel.UI.Threading;
 
 namespace ZenriVel.Tray.Tests;
 
-public class NetworksTests
+public class NetworksTests : IDisposable
 {
+    /// <summary>Leaves the network table empty, as read from the removed test folder.</summary>
+    public void Dispose() => NetworkPreferences.Instance.ReadRegistry();
+
     /// <summary>Runs on the UI dispatcher, as the network editor does.</summary>
     private static Task OnUi(Action action) => UIDispatcher.QueueActionAsync(action);
 
