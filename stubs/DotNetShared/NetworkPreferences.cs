@@ -1,6 +1,7 @@
 // Replacement for the maker's network preference table (ZenriVel.DotNetShared): the LOR
 // networks and DMX universes, held in memory and kept in the registry stand-in under
 // HKEY_CURRENT_USER\Software\ZenriVel\Networks.
+using System.Collections.Concurrent;
 using Microsoft.Win32;
 using ZenriVel.Tray.Networks;
 
@@ -27,8 +28,8 @@ public enum DmxTransport
 public enum DmxAdapterProtocol
 {
     Raw,
-    EnttecPro,
     Enttec3,
+    EnttecPro = Enttec3,
     OpenDmx,
     Pro
 }
@@ -81,9 +82,10 @@ public sealed class NetworkPrefLOR : NetworkPrefBase
         Name = string.Empty;
     }
 
-    public NetworkPrefLOR(string unitComment, int port, LORNetworkSpeed speed, bool enhanced, string name)
+    /// <summary>The name is the slot's ("Regular", "Aux A"...); the comment is the user's name for the network.</summary>
+    public NetworkPrefLOR(string name, int port, LORNetworkSpeed speed, bool enhanced, string comment)
     {
-        Comment = unitComment;
+        Comment = comment;
         PortNumber = port;
         SpeedCode = speed;
         Enhanced = enhanced;
@@ -151,7 +153,8 @@ public sealed class NetworkPreferences : IDisposable
     public static NetworkPreferences Instance { get; } = new();
 
     private readonly NetworkPrefLOR?[] lorNetworks = new NetworkPrefLOR?[16];
-    private readonly SortedDictionary<int, NetworkPrefDMX> dmxNetworks = new();
+    // The 2-second status poll reads the table while the editor writes it.
+    private readonly ConcurrentDictionary<int, NetworkPrefDMX> dmxNetworks = new();
     private readonly RegistryMonitor monitor = new(RegistryHive.CurrentUser, KeyName);
     private int commListenerPort = DefaultCommListenerPort;
     private bool oldMcp;
@@ -229,12 +232,12 @@ public sealed class NetworkPreferences : IDisposable
     {
         if (network < 0 || network >= lorNetworks.Length)
             return null;
-        return lorNetworks[network] ??= new NetworkPrefLOR { OldMCP = oldMcp };
+        return lorNetworks[network] ?? new NetworkPrefLOR { OldMCP = oldMcp };
     }
 
     public NetworkPrefDMX? GetDmxNetworkInfo(int universe) => dmxNetworks.GetValueOrDefault(universe);
 
-    public IEnumerable<NetworkPrefDMX> GetDefinedDmxNetworks() => dmxNetworks.Values.ToList();
+    public IEnumerable<NetworkPrefDMX> GetDefinedDmxNetworks() => dmxNetworks.Values.OrderBy(d => d.Universe).ToList();
 
     public void UpdateLorNetworkInfo(int network, NetworkPrefLOR info)
     {
@@ -261,7 +264,7 @@ public sealed class NetworkPreferences : IDisposable
     public void ClearDmxNetworkInfo(int from, int to)
     {
         for (var universe = from; universe <= to; universe++)
-            dmxNetworks.Remove(universe);
+            dmxNetworks.TryRemove(universe, out _);
         IsDirty = true;
     }
 
@@ -287,8 +290,8 @@ public sealed class NetworkPreferences : IDisposable
             int Number(string value) => key.GetValue(value) is int i ? i : 0;
             if (name.StartsWith("LOR", StringComparison.Ordinal) && int.TryParse(name[3..], out var network) && network < lorNetworks.Length)
             {
-                lorNetworks[network] = new NetworkPrefLOR(Text("Comment"), Number("Port"),
-                    Enum.Parse<LORNetworkSpeed>(Text("Speed")), Number("Enhanced") != 0, Text("Name")) { OldMCP = oldMcp };
+                lorNetworks[network] = new NetworkPrefLOR(Text("Name"), Number("Port"),
+                    Enum.Parse<LORNetworkSpeed>(Text("Speed")), Number("Enhanced") != 0, Text("Comment")) { OldMCP = oldMcp };
             }
             else if (name.StartsWith("DMX", StringComparison.Ordinal) && int.TryParse(name[3..], out var universe))
             {
