@@ -23,9 +23,9 @@ public class DriveItem : INotifyPropertyChanged
 		// Capacity text is computed once here, so it does not follow later changes to the drive.
 		_capacityString			= ByteSize.FromBytes(driveInfo.TotalSize).ToString()!;
 
-		// Ordinal prefix match accepts FAT, FAT32 and similar names; other formats such as NTFS or
-		// exFAT cannot be used in a director.
-		_isFat					= driveInfo.DriveFormat.StartsWith("FAT", StringComparison.Ordinal);
+		// Ordinal prefix match accepts FAT, FAT32 and similar names, and Linux names FAT cards vfat or
+		// msdos; other formats such as NTFS or exFAT cannot be used in a director.
+		_isFat					= driveInfo.DriveFormat.StartsWith("FAT", StringComparison.Ordinal) || driveInfo.DriveFormat is "vfat" or "msdos";
 		_canBeUsedInDirector	= IsFATFormat;
 	}
 	#endregion

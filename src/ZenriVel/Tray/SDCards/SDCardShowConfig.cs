@@ -110,7 +110,7 @@ public class SDCardShowConfig
                 }
                 switch (reader.Name)
                 {
-                case "FileInfo":
+                case "JSDSCFGV2":
                     string? fileVerAttR = reader.GetAttribute("fileversion");
                     newCfg.CardId = reader.GetAttribute("cardUUID");
                     newCfg.CreatedAt = reader.GetAttribute("dateStamp");
@@ -309,6 +309,11 @@ public class SDCardShowConfig
         return _scheduleDef[(int)dayOfWeek];
     }
 
+    public void SetSchedule(DayOfWeek dayOfWeek, ShowScheduleDef? scheduleDef)
+    {
+        _scheduleDef[(int)dayOfWeek] = scheduleDef;
+    }
+
     private static PortProtocol ConvertToPortProtocol(bool link, int number)
     {
         // Link overrides the protocol number; unknown numbers become None. Both eLOR codes map to
@@ -370,20 +375,20 @@ public class SDCardShowConfig
             throw new FileFormatException(Resources.SDCardInvalidFormatCode);
         }
 
-        if (!Enum.IsDefined(typeof(SDPlayType), buffer[1]))
+        if (!Enum.IsDefined(typeof(SDPlayType), (int)buffer[1]))
         {
             throw new FileFormatException(Resources.SDCardInvalidPlayType);
         }
         PlayType = (SDPlayType)buffer[1];
 
-        if (!Enum.IsDefined(typeof(SDScheduleType), buffer[2]))
+        if (!Enum.IsDefined(typeof(SDScheduleType), (int)buffer[2]))
         {
             throw new FileFormatException(Resources.SDCardInvalidScheduleType);
         }
 
         PlaySchedType = (SDScheduleType)buffer[2];
 
-        if (!Enum.IsDefined(typeof(SDBetweenShows), buffer[3]))
+        if (!Enum.IsDefined(typeof(SDBetweenShows), (int)buffer[3]))
         {
             throw new FileFormatException(Resources.SDCardInvalidBetweenShowOption);
         }
