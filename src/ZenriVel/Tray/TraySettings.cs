@@ -123,6 +123,11 @@ public class TraySettings
   /// </summary>
   public List<int> DirectorPorts { get => directorPorts; set => directorPorts = value; }
 
+  /// <summary>
+  /// A folder that stands in for the memory-card drive where no removable drive exists.
+  /// </summary>
+  public string? SDCardFolder { get; set; }
+
   #endregion Stored Settings
 
   #region Private
