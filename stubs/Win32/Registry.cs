@@ -1,8 +1,9 @@
 // Stand-in for the Windows registry (host): Registry and RegistryKey over one JSON file,
 // registry.json in the data folder. Writes made here are announced at once; edits of the file by
-// another program are noticed by a poll once a second.
+// another program are noticed by a poll once a second and announced on the UI thread.
 using System.Text.Json;
 using ZenriVel.DotNetShared;
+using ZenriVel.UI.Threading;
 
 namespace Microsoft.Win32;
 
@@ -94,8 +95,11 @@ internal static class RegistryStore
             }
         }
 
-        // A first load, or another data folder, is no edit of the registry.
-        if (loadedStamp.Split('|')[0] == FilePath)
+        // A first load, or another data folder, is no edit of the registry; edits still waiting
+        // belong to the folder left behind.
+        if (loadedStamp.Split('|')[0] != FilePath)
+            pending.Clear();
+        else
             pending.UnionWith(old.Keys.Union(keys.Keys, StringComparer.OrdinalIgnoreCase)
                 .Where(k => !Same(old.GetValueOrDefault(k), keys.GetValueOrDefault(k))));
         loadedStamp = stamp;
@@ -129,7 +133,9 @@ internal static class RegistryStore
             pending.Clear();
         }
 
-        changed.ForEach(k => Changed?.Invoke(k));
+        // Announced on the UI thread, as the program's own commands run there.
+        if (changed.Count > 0)
+            UIDispatcher.QueueAction(() => changed.ForEach(k => Changed?.Invoke(k)));
     }
 
     private static T Locked<T>(Func<T> read)
