@@ -74,13 +74,14 @@ public sealed class Player : IPlayer, IDisposable
 
     private static IEnumerable<PlayerItem> Build(IEnumerable<PlayOptions> items) => items.Select(o => new PlayerItem(o)).ToList();
 
-    /// <summary>Starts a show now, or at its start time; a running show is replaced.</summary>
+    /// <summary>Starts a show now, or at its start time; a running show and its sequences stop at once.</summary>
     public void PlayShow(string filepath, ScheduleType scheduleType, DateTime? startTime, DateTime? endTime, StopOption endStopOption)
     {
         var newShow = new PlayerShow(filepath, scheduleType, startTime, endTime, endStopOption);
         Change(() =>
         {
-            EndShow();
+            if (show != null)
+                ApplyStop(StopOption.Immediately);
             show = newShow;
             PlayerLog.Instance.Add(nameof(Player), $"Show {newShow.Name} loaded");
             if (newShow.HasError)
@@ -500,10 +501,10 @@ public sealed class Player : IPlayer, IDisposable
 
     private void RaiseStatus()
     {
-        SequencePlayerStatusUpdatedEventArgs status;
+        // Raised under the lock, so updates built on two threads arrive in the order they were built.
         lock (sync)
         {
-            status = new SequencePlayerStatusUpdatedEventArgs
+            StatusUpdated?.Invoke(this, new SequencePlayerStatusUpdatedEventArgs
             {
                 VolumePercentage = volume,
                 IsMuted = muted,
@@ -514,10 +515,8 @@ public sealed class Player : IPlayer, IDisposable
                 ActiveShow = show?.Snapshot(),
                 NowPlaying = current != null ? new IPlayerItem[] { current.Snapshot() } : Array.Empty<IPlayerItem>(),
                 QueuedToPlay = queue.Select(i => (IPlayerItem)i.Snapshot()).ToList()
-            };
+            });
         }
-
-        StatusUpdated?.Invoke(this, status);
     }
 
     public void Dispose()

@@ -667,6 +667,8 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         _timecodeController.Dispose();
 
         ShowPlayerController.Dispose();
+        if (ShowScheduler is IDisposable schedulerDispose)
+            schedulerDispose.Dispose();
         NetworksController.Dispose();
 
         NetworkPreferences.Instance.Dispose();

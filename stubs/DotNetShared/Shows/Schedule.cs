@@ -2,6 +2,7 @@
 // as JSON in schedule.json in the data folder, and the scheduler that lists upcoming shows and
 // hands each one to the player at its start time.
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using Microsoft.Extensions.Logging;
 using ZenriVel.DotNetShared.Activation;
 using ZenriVel.PlayerLib;
@@ -83,7 +84,7 @@ public interface IScheduleRepository
 
 public sealed class LocalFileScheduleRepository : IScheduleRepository
 {
-    private static readonly JsonSerializerOptions Options = new() { WriteIndented = true };
+    private static readonly JsonSerializerOptions Options = new() { WriteIndented = true, Converters = { new JsonStringEnumConverter() } };
     private readonly PlayerLog log;
     private readonly ILORPath path;
     private readonly object sync = new();

@@ -45,9 +45,8 @@ internal sealed partial class PlaybackItem : ObservableObject, IPlaybackItem
     var p = playInfo.PlaybackPosition;
 
     // A start time of DateTime.MinValue marks an item not yet started, and the current time is
-    // shown instead.
-    var utcStartTime = playInfo.UtcStartTime.ToLocalTime();
-    var s = utcStartTime != DateTime.MinValue ? utcStartTime : now;
+    // shown instead. It is tested before ToLocalTime, which moves MinValue east of UTC.
+    var s = playInfo.UtcStartTime != DateTime.MinValue ? playInfo.UtcStartTime.ToLocalTime() : now;
 
     Name = playInfo.Name;
     StartTime = s;

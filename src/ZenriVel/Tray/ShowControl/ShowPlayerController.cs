@@ -288,6 +288,9 @@ public sealed class ShowPlayerController : IShowPlayerController, IPlayerControl
             DateTime? Time(string name) => request.TryGetProperty(name, out var value) && value.ValueKind == JsonValueKind.String
                 ? value.GetDateTime()
                 : null;
+            PlayOptions[] Files() => request.GetProperty("Filepaths").EnumerateArray().Select(f => new PlayOptions(f.GetString()!)).ToArray();
+            Guid[] Ids() => request.GetProperty("Ids").EnumerateArray().Select(i => i.GetGuid()).ToArray();
+            QueueLocation Location() => Enum.Parse<QueueLocation>(request.GetProperty("Location").GetString()!, true);
 
             switch (command)
             {
@@ -301,6 +304,14 @@ public sealed class ShowPlayerController : IShowPlayerController, IPlayerControl
                 case nameof(Mute): Mute(); break;
                 case nameof(Unmute): Unmute(); break;
                 case nameof(Clear): Clear(); break;
+                case nameof(Play): Play(Files()); break;
+                case nameof(Interrupt): Interrupt(Files(), request.GetProperty("PlayingStartsNext").GetBoolean()); break;
+                case nameof(Add): Add(Files(), Location()); break;
+                case nameof(Remove): Remove(Ids()); break;
+                case nameof(Move): Move(Ids(), Location()); break;
+                case nameof(Copy): Copy(Ids(), Location()); break;
+                case nameof(ClearLog): ClearLog(); break;
+                case nameof(GetFormattedLogText): response.Response.Data.Add("Log", GetFormattedLogText()); break;
                 case nameof(PlayNextCue): PlayNextCue(); break;
                 case nameof(SetVolume): SetVolume(request.GetProperty("Volume").GetInt32()); break;
                 case nameof(SetDimming): SetDimming(request.GetProperty("Dimming").GetInt32()); break;
