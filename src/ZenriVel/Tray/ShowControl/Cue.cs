@@ -113,8 +113,9 @@ public class Cue
         };
     }
 
-    internal static Cue FromXml(XmlReader reader)
+    internal static Cue FromXml(XmlReader xml)
     {
+        var reader = new EncodedNameReader(xml);
         // Moves to the element so the following attribute reads come from it.
         reader.MoveToContent();
 
@@ -138,8 +139,9 @@ public class Cue
     /// <summary>
     /// Writes attributes only, so the caller must already have started the cue element.
     /// </summary>
-    internal void WriteXml(XmlWriter writer)
+    internal void WriteXml(XmlWriter xml)
     {
+        var writer = new EncodedNameWriter(xml);
         writer.WriteAttributeString("c29be61c-ce79-4436-a281-f665cf88eb1f", XmlConvert.ToString(Id));
         writer.WriteAttributeString("3070a755-e112-4eed-bb27-d62c23d1d2c6", Name);
         writer.WriteAttributeString("6fc908e7-b183-4bcb-acd3-cb744477b253", Notes);
@@ -175,4 +177,21 @@ public class Cue
         // gives 1 min 30 s.
         return TimeSpan.FromMilliseconds(XmlConvert.ToInt32(value));
     }
+}
+
+/// <summary>
+/// The attribute names are hidden strings, and some begin with a digit, which no XML name may,
+/// so they go into the file in XmlConvert's encoded form.
+/// </summary>
+file sealed class EncodedNameReader(XmlReader reader)
+{
+    public XmlNodeType MoveToContent() => reader.MoveToContent();
+
+    public string? GetAttribute(string name) => reader.GetAttribute(XmlConvert.EncodeLocalName(name));
+}
+
+file sealed class EncodedNameWriter(XmlWriter writer)
+{
+    public void WriteAttributeString(string name, string value) =>
+        writer.WriteAttributeString(XmlConvert.EncodeLocalName(name), value);
 }

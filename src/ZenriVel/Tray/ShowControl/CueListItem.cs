@@ -86,7 +86,7 @@ public partial class CueListItem : ObservableObject
             // The field starts at TimeSpan.Zero, so assigning zero leaves DurationString empty.
             if (SetProperty(ref duration, value))
             {
-                DurationString = "ðŸ•°" + TimeUtilities.FormatDuration(duration, System.Globalization.CultureInfo.CurrentUICulture);
+                DurationString = "🕰" + TimeUtilities.FormatDuration(duration, System.Globalization.CultureInfo.CurrentUICulture);
             }
         }
     }

@@ -60,7 +60,7 @@ public class CueShow
             {
                 switch (r.Name)
                 {
-                    case "show":
+                    case "cueshow":
                         newShow.Name = r.GetAttribute(@"name") ?? string.Empty;
 
                         break;
