@@ -179,10 +179,11 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
             CompletedPercentage = 85
         });
 
-        // The override repository is assigned just ahead of the ShowPlayerController, which
-        // receives this bootstrap object.
+        // The override repository and the timecode controller are assigned just ahead of the
+        // ShowPlayerController, which receives this bootstrap object and restores the player mode.
         _overrideSequenceRepository =
             new ScheduledShowOverridesRepository(LogUtils.Instance.LogFactory?.CreateLogger<ScheduledShowOverridesRepository>());
+        _timecodeController = new TimecodeController(TraySettings.Settings, PlayerLog, Outputs, _playerEvents);
         _showPlayerController = new ShowPlayerController(LogUtils.Instance.LogFactory?.CreateLogger<ShowPlayerController>(), this);
 
         progress.Report(new BootstrapProgress
@@ -205,7 +206,6 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
 
         _mobileCloudController = new MobileCloudController(LogUtils.Instance.LogFactory?.CreateLogger<MobileCloudController>(), this);
         _restApiController = new RestApiController(LogUtils.Instance.LogFactory?.CreateLogger<RestApiController>(), this, _playerEvents);
-        _timecodeController = new TimecodeController(TraySettings.Settings, PlayerLog, Outputs, _playerEvents);
 
         // OscController starts the listener when OSC is enabled and restarts it on every OSC
         // setting change.

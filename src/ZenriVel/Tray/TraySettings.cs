@@ -51,6 +51,14 @@ public class TraySettings
   }
 
   /// <summary>
+  /// The cue show file loaded last, loaded again at start.
+  /// </summary>
+  public string? LastCueFile
+  {
+    get; set;
+  }
+
+  /// <summary>
   /// Name of the theme last used
   /// </summary>
   public string? ThemeName

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Net;
 using System.Text.Json;
+using System.Xml;
 using Microsoft.Extensions.Logging;
 using ZenriVel.DotNetShared;
 using ZenriVel.DotNetShared.Shows;
@@ -44,6 +45,18 @@ public sealed class ShowPlayerController : IShowPlayerController, IPlayerControl
         Player.SetVolume(Settings.AudioVolume);
         Player.SetDimming(Settings.MasterDimmer);
         SetPlayerMode(Enum.TryParse(Settings.LastPlayerMode, out PlayerMode mode) ? mode : PlayerMode.Show);
+
+        // No window here opens a cue show, so the one loaded last is loaded again; one that
+        // cannot be read is logged and left out.
+        try
+        {
+            if (File.Exists(Settings.LastCueFile))
+                LoadCueShow(Settings.LastCueFile);
+        }
+        catch (Exception e) when (e is XmlException or FormatException or IOException)
+        {
+            _logger?.LogWarning(e, "Cannot load the cue show {File}", Settings.LastCueFile);
+        }
     }
 
     private IPlayer Player => _bootstrap.SequencePlayer;
@@ -145,7 +158,7 @@ public sealed class ShowPlayerController : IShowPlayerController, IPlayerControl
             _ => SyncMode.None
         };
         Settings.LastPlayerMode = playerMode.ToString();
-        _bootstrap.TimecodeController?.SetMode(_status.SyncMode switch
+        _bootstrap.TimecodeController.SetMode(_status.SyncMode switch
         {
             SyncMode.Leader => TimecodeMode.Leader,
             SyncMode.Follower => TimecodeMode.Follower,
@@ -256,21 +269,23 @@ public sealed class ShowPlayerController : IShowPlayerController, IPlayerControl
     }
 
     /// <summary>
-    /// Loads a cue show into the cue list, one numbered row per cue, and remembers its folder.
+    /// Loads a cue show into the cue list, one numbered row per cue, and remembers the file and
+    /// its folder.
     /// </summary>
     public void LoadCueShow(string filepath)
     {
         var cueShow = CueShow.Load(filepath);
         LastCueFileDirectory = Path.GetDirectoryName(filepath) ?? string.Empty;
+        Settings.LastCueFile = filepath;
         _status.CueList.Clear();
         var number = 1;
         foreach (var cue in cueShow.Cues)
         {
-            _status.CueList.Add(new CueListItem(cue)
-            {
-                Number = number++,
-                Duration = SequenceMetaProvider.GetSequenceMeta(cue.Filepath).Duration
-            });
+            var item = new CueListItem(cue) { Number = number++ };
+            var meta = SequenceMetaProvider.GetSequenceMeta(cue.Filepath);
+            // The meta gets its values on the UI dispatcher, so the duration is read there after them.
+            UIDispatcher.QueueAction(() => item.Duration = meta.Duration, UIDispatcherPriority.Normal);
+            _status.CueList.Add(item);
         }
     }
 
