@@ -6,46 +6,12 @@ using ZenriVel.PlayerLib.Timecode;
 using ZenriVel.Tray.ShowControl;
 using ZenriVel.UI.Threading;
 
+using static ZenriVel.Tray.Tests.TrayFixture;
+
 namespace ZenriVel.Tray.Tests;
 
 public class CuesTests
 {
-    /// <summary>Writes a sequence file in the README's XML form into Sequences/ and returns its path.</summary>
-    private static string Sequence(TrayFixture fixture, string name, int centiseconds = 6000)
-    {
-        Directory.CreateDirectory(fixture.PathOf("Sequences"));
-        var path = fixture.PathOf("Sequences", name + ".lms");
-        File.WriteAllText(path, $"<sequence saveFileVersion=\"14\" totalCentiseconds=\"{centiseconds}\"/>");
-        return path;
-    }
-
-    private static PlayOptions[] Options(params string[] files) => files.Select(f => new PlayOptions(f)).ToArray();
-
-    private static T OnUi<T>(Func<T> read)
-    {
-        T value = default!;
-        UIDispatcher.QueueActionAsync(() => value = read()).Wait();
-        return value;
-    }
-
-    /// <summary>Waits until the description, read on the UI dispatcher where the status changes, is as expected.</summary>
-    private static async Task Expect(string expected, Func<string> actual)
-    {
-        var last = string.Empty;
-        try
-        {
-            await TrayFixture.WaitForAsync(() => (last = OnUi(actual)) == expected);
-        }
-        catch (TimeoutException)
-        {
-            Assert.Equal(expected, last);
-        }
-    }
-
-    /// <summary>The playing and the queued sequence names, as "playing|queued,queued".</summary>
-    private static string Queues(IShowPlayerStatus status) =>
-        string.Join(",", status.PlayingQueue.Items.Select(i => i.Name)) + "|" + string.Join(",", status.UpcomingQueue.Items.Select(i => i.Name));
-
     private static string Describe(IEnumerable<Cue> cues) => string.Join("; ", cues.Select(c =>
         $"{c.Id} {c.Name} {c.Notes} {c.Filepath} {c.IsActive} {c.LightsOffAtEnd} {c.AutoFollow} {c.RepeatTimes} {c.MarkIn} {c.MarkOut} {c.TimeCode}"));
 
@@ -57,7 +23,7 @@ public class CuesTests
         var show = CueShow.Create("Evening");
         Cue[] cues =
         [
-            new() { Name = "Intro", Notes = "count in", Filepath = Sequence(fixture, "intro"), IsActive = true, RepeatTimes = 2, MarkIn = TimeSpan.FromSeconds(1.5) },
+            new() { Name = "Intro", Notes = "count in", Filepath = WriteSequence(fixture, "intro"), IsActive = true, RepeatTimes = 2, MarkIn = TimeSpan.FromSeconds(1.5) },
             new() { Name = "Finale", Filepath = "/elsewhere/finale.lms", LightsOffAtEnd = true, AutoFollow = true, MarkOut = TimeSpan.FromSeconds(90), TimeCode = TimeSpan.FromMinutes(2) }
         ];
         show.ReplaceAllCues(cues);
@@ -78,9 +44,9 @@ public class CuesTests
         Directory.CreateDirectory(Path.GetDirectoryName(cueFile)!);
         Cue[] cues =
         [
-            new() { Name = "A", Filepath = Sequence(fixture, "a", 9000), IsActive = true },
-            new() { Name = "B", Filepath = Sequence(fixture, "b"), IsActive = false },
-            new() { Name = "C", Filepath = Sequence(fixture, "c"), IsActive = true }
+            new() { Name = "A", Filepath = WriteSequence(fixture, "a", 9000), IsActive = true },
+            new() { Name = "B", Filepath = WriteSequence(fixture, "b"), IsActive = false },
+            new() { Name = "C", Filepath = WriteSequence(fixture, "c"), IsActive = true }
         ];
         var show = CueShow.Create("Live");
         show.ReplaceAllCues(cues);
@@ -137,14 +103,14 @@ public class CuesTests
         controller.ScheduledShowOverridesRemoved += (_, e) => events.Add("removed " + string.Join(",", e.Overrides.Select(o => o.Name)));
         var id = Guid.NewGuid();
 
-        controller.Play(Options(Sequence(fixture, "a")));
+        controller.Play(Options(WriteSequence(fixture, "a")));
         controller.AddOrUpdateShowOverride(new ScheduledShowOverride(id, "Notice", OverrideType.PlayNext,
-            [new OverrideSequence(Guid.NewGuid(), "o", Sequence(fixture, "o"))]));
+            [new OverrideSequence(Guid.NewGuid(), "o", WriteSequence(fixture, "o"))]));
         controller.PlayOverride(id);
         await Expect("a|o Override", () => $"{Queues(status)} {status.UpcomingQueue.Items.FirstOrDefault()?.SequenceSource}");
 
         controller.AddOrUpdateShowOverride(new ScheduledShowOverride(id, "Alarm", OverrideType.PlayImmediately,
-            [new OverrideSequence(Guid.NewGuid(), "p", Sequence(fixture, "p"), RunTimes: 2)]));
+            [new OverrideSequence(Guid.NewGuid(), "p", WriteSequence(fixture, "p"), RunTimes: 2)]));
         var saved = new ScheduledShowOverridesRepository(NullLogger.Instance).GetAll().Single();
         Assert.Equal(("Alarm", fixture.PathOf("Sequences", "p.lms")), (saved.Name, saved.Sequences.Single().Filepath));
         controller.PlayOverride(id);
@@ -169,7 +135,7 @@ public class CuesTests
 
         // The player sends its position on each tick; after the pause the last one sent is the
         // position the status shows.
-        controller.Play(Options(Sequence(fixture, "a")));
+        controller.Play(Options(WriteSequence(fixture, "a")));
         await TrayFixture.WaitForAsync(() => OnUi(() => status.PlayingQueue.Items.FirstOrDefault()?.PlayedDuration) > TimeSpan.FromSeconds(0.5));
         controller.Pause(StopOption.NormalStop);
         await TrayFixture.WaitForAsync(() => OnUi(() => status.IsPaused));

@@ -5,19 +5,12 @@ using ZenriVel.PlayerLib;
 using ZenriVel.Tray.ShowControl;
 using ZenriVel.UI.Threading;
 
+using static ZenriVel.Tray.Tests.TrayFixture;
+
 namespace ZenriVel.Tray.Tests;
 
 public class ShowPlayerTests
 {
-    /// <summary>Writes a sequence file in the README's XML form into Sequences/ and returns its path.</summary>
-    private static string Sequence(TrayFixture fixture, string name, int centiseconds = 6000)
-    {
-        Directory.CreateDirectory(fixture.PathOf("Sequences"));
-        var path = fixture.PathOf("Sequences", name + ".lms");
-        File.WriteAllText(path, $"<sequence saveFileVersion=\"14\" totalCentiseconds=\"{centiseconds}\"/>");
-        return path;
-    }
-
     /// <summary>Writes a show file whose sections are Startup, Main, Musical and Shutdown, in that order.</summary>
     private static string ShowFile(TrayFixture fixture, string name, params string[][] sections)
     {
@@ -35,40 +28,13 @@ public class ShowPlayerTests
         + "\"IsActive\":true,\"Updated\":\"2025-01-01T00:00:00\",\"ScheduleEntries\":[{"
         + $"\"Id\":\"{Guid.NewGuid()}\",\"StartTime\":\"{start}\",\"EndTime\":\"{end}\",\"DaysOfWeek\":{JsonSerializer.Serialize(days.Select(d => d.ToString()))}}}]}}";
 
-    private static PlayOptions[] Options(params string[] files) => files.Select(f => new PlayOptions(f)).ToArray();
-
-    /// <summary>The playing and the queued sequence names, as "playing|queued,queued".</summary>
-    private static string Queues(IShowPlayerStatus status) =>
-        string.Join(",", status.PlayingQueue.Items.Select(i => i.Name)) + "|" + string.Join(",", status.UpcomingQueue.Items.Select(i => i.Name));
-
     private static Guid Queued(IShowPlayerStatus status, int index) => OnUi(() => status.UpcomingQueue.Items[index].Id);
-
-    private static T OnUi<T>(Func<T> read)
-    {
-        T value = default!;
-        UIDispatcher.QueueActionAsync(() => value = read()).Wait();
-        return value;
-    }
-
-    /// <summary>Waits until the description, read on the UI dispatcher where the status changes, is as expected.</summary>
-    private static async Task Expect(string expected, Func<string> actual)
-    {
-        var last = string.Empty;
-        try
-        {
-            await TrayFixture.WaitForAsync(() => (last = OnUi(actual)) == expected);
-        }
-        catch (TimeoutException)
-        {
-            Assert.Equal(expected, last);
-        }
-    }
 
     [Fact]
     public async Task ScheduledShowDueAtStart_PlaysListsUpcomingAndObeysVolumeNextStop()
     {
         await using var fixture = new TrayFixture();
-        var show = ShowFile(fixture, "Evening", [], [Sequence(fixture, "a"), Sequence(fixture, "b")], [], []);
+        var show = ShowFile(fixture, "Evening", [], [WriteSequence(fixture, "a"), WriteSequence(fixture, "b")], [], []);
         var today = DateTime.Today;
         File.WriteAllText(fixture.PathOf("schedule.json"), "["
             + Scheduled("Evening", show, "00:00", "23:59:59.9999999", today.DayOfWeek) + ","
@@ -97,7 +63,7 @@ public class ShowPlayerTests
         var now = DateTime.Now;
         var end = now.AddHours(1).AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
         var id = Guid.NewGuid();
-        var show = ShowFile(fixture, "Late", [], [Sequence(fixture, "a")], [], [Sequence(fixture, "z")]);
+        var show = ShowFile(fixture, "Late", [], [WriteSequence(fixture, "a")], [], [WriteSequence(fixture, "z")]);
         bootstrap.ScheduleRepository.AddOrUpdateShow(new ScheduledShow(new ShowInfo(id, "Late", show), true, now,
             [new ScheduleEntry(Guid.NewGuid(), null, null, TimeOnly.FromDateTime(now.AddMinutes(-1)), TimeOnly.FromDateTime(end), Enum.GetValues<DayOfWeek>().ToHashSet())]));
         await Expect($"Late {end} a| True", () => $"{status.ActiveShow.Name} {status.ActiveShow.EndTime} {Queues(status)} {status.UpcomingShows.Any(s => s.Name == "Late")}");
@@ -118,7 +84,7 @@ public class ShowPlayerTests
         await using var fixture = new TrayFixture();
         var controller = (await fixture.StartAsync()).ShowPlayerController;
         var status = controller.Status;
-        controller.Play(Options(Sequence(fixture, "a"), Sequence(fixture, "b"), Sequence(fixture, "c")));
+        controller.Play(Options(WriteSequence(fixture, "a"), WriteSequence(fixture, "b"), WriteSequence(fixture, "c")));
         await Expect("a|b,c Playing", () => $"{Queues(status)} {status.PlaybackState}");
 
         controller.Next();
@@ -157,7 +123,7 @@ public class ShowPlayerTests
         await using var fixture = new TrayFixture();
         var controller = (await fixture.StartAsync()).ShowPlayerController;
         var status = controller.Status;
-        var (a, b, c, d, e) = (Sequence(fixture, "a"), Sequence(fixture, "b"), Sequence(fixture, "c"), Sequence(fixture, "d"), Sequence(fixture, "e"));
+        var (a, b, c, d, e) = (WriteSequence(fixture, "a"), WriteSequence(fixture, "b"), WriteSequence(fixture, "c"), WriteSequence(fixture, "d"), WriteSequence(fixture, "e"));
         var zone = Environment.GetEnvironmentVariable("TZ");
         Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
         TimeZoneInfo.ClearCachedData();
@@ -191,7 +157,7 @@ public class ShowPlayerTests
     {
         await using var fixture = new TrayFixture();
         var controller = (await fixture.StartAsync()).ShowPlayerController;
-        var show = ShowFile(fixture, "Demo", [Sequence(fixture, "s", 20)], [Sequence(fixture, "m", 20)], [Sequence(fixture, "n", 20)], [Sequence(fixture, "z", 20)]);
+        var show = ShowFile(fixture, "Demo", [WriteSequence(fixture, "s", 20)], [WriteSequence(fixture, "m", 20)], [WriteSequence(fixture, "n", 20)], [WriteSequence(fixture, "z", 20)]);
         var seen = new List<string>();
         controller.Status.OnDemandShow.PropertyChanged += (_, e) =>
         {
@@ -202,7 +168,7 @@ public class ShowPlayerTests
         await Expect("", () => string.Join(",", controller.LogItems.Select(l => l.Message)));
 
         // A new on-demand show replaces the running one at once.
-        controller.SetOnDemandShow(StopOption.NormalStop, ShowFile(fixture, "First", [], [Sequence(fixture, "x")], [], []), null, null);
+        controller.SetOnDemandShow(StopOption.NormalStop, ShowFile(fixture, "First", [], [WriteSequence(fixture, "x")], [], []), null, null);
         controller.SetOnDemandShow(StopOption.NormalStop, show, null, null);
         Assert.Equal(show, controller.LastOnDemandShowFilepath);
         await Expect("Show First loaded,Show First started,Playing x,Show First ended,"
@@ -218,7 +184,7 @@ public class ShowPlayerTests
         await using var fixture = new TrayFixture();
         var controller = (await fixture.StartAsync()).ShowPlayerController;
         var status = controller.Status;
-        var (a, b) = (Sequence(fixture, "a"), Sequence(fixture, "b"));
+        var (a, b) = (WriteSequence(fixture, "a"), WriteSequence(fixture, "b"));
         HttpStatusCode Run(string command, object request)
         {
             var response = controller.RunCommand(command, JsonSerializer.SerializeToElement(request))!;

@@ -8,15 +8,6 @@ namespace ZenriVel.Tray.Tests;
 
 public class ShowsTests
 {
-    private static string WriteSequence(TrayFixture fixture, string name, int centiseconds, string? media = null)
-    {
-        Directory.CreateDirectory(fixture.PathOf("Sequences"));
-        var path = fixture.PathOf("Sequences", name);
-        var music = media is null ? string.Empty : $" musicFilename=\"{media}\"";
-        File.WriteAllText(path, $"<sequence saveFileVersion=\"14\" totalCentiseconds=\"{centiseconds}\"{music}/>");
-        return path;
-    }
-
     private static ScheduledShow Scheduled(Guid id, string filepath) => new(new ShowInfo(id, "x", filepath), true, DateTime.Now,
         new[] { new ScheduleEntry(Guid.NewGuid(), null, null, new TimeOnly(18, 0), TimeOnly.MaxValue, new HashSet<DayOfWeek> { DayOfWeek.Friday }) });
 
@@ -26,9 +17,9 @@ public class ShowsTests
         await using var fixture = new TrayFixture();
         Directory.CreateDirectory(fixture.PathOf("Media"));
         File.WriteAllText(fixture.PathOf("Media", "song.mp3"), "mp3");
-        var song = WriteSequence(fixture, "song.lms", 4500, "song.mp3");
-        var song2 = WriteSequence(fixture, "song2.lms", 3000, "song.mp3");
-        var anim = WriteSequence(fixture, "anim.lms", 1000);
+        var song = TrayFixture.WriteSequence(fixture, "song", 4500, "song.mp3");
+        var song2 = TrayFixture.WriteSequence(fixture, "song2", 3000, "song.mp3");
+        var anim = TrayFixture.WriteSequence(fixture, "anim", 1000);
         var controller = (await fixture.StartAsync()).ShowsController;
 
         var show = controller.CreateDefaultShow();
@@ -118,7 +109,7 @@ public class ShowsTests
     public async Task Verifier_ReportsMissingSequenceMissingMediaMusicalInAnimationAndNoActivation()
     {
         await using var fixture = new TrayFixture();
-        var song = WriteSequence(fixture, "song.lms", 4500, "nomedia.mp3");
+        var song = TrayFixture.WriteSequence(fixture, "song", 4500, "nomedia.mp3");
         var show = (await fixture.StartAsync()).ShowsController.CreateDefaultShow();
         show.Filepath = fixture.PathOf("Check.show");
         show.Musical.Sequences.Add(new Shows.Sequence(song));

@@ -3,6 +3,7 @@ using ZenriVel.DotNetShared;
 using ZenriVel.DotNetShared.Activation;
 using ZenriVel.PlayerLib;
 using ZenriVel.PlayerLib.Comm;
+using ZenriVel.Tray.ShowControl;
 using ZenriVel.UI.Threading;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -38,6 +39,44 @@ public sealed class TrayFixture : IAsyncDisposable
             new Progress<BootstrapProgress>());
         return Bootstrap;
     }
+
+    /// <summary>Writes a sequence file in the README's XML form into Sequences/ and returns its path.</summary>
+    public static string WriteSequence(TrayFixture fixture, string name, int centiseconds = 6000, string? media = null)
+    {
+        Directory.CreateDirectory(fixture.PathOf("Sequences"));
+        var path = fixture.PathOf("Sequences", name + ".lms");
+        var music = media is null ? string.Empty : $" musicFilename=\"{media}\"";
+        File.WriteAllText(path, $"<sequence saveFileVersion=\"14\" totalCentiseconds=\"{centiseconds}\"{music}/>");
+        return path;
+    }
+
+    public static PlayOptions[] Options(params string[] files) => files.Select(f => new PlayOptions(f)).ToArray();
+
+    /// <summary>Reads a value on the UI dispatcher, where the player status changes.</summary>
+    public static T OnUi<T>(Func<T> read)
+    {
+        T value = default!;
+        UIDispatcher.QueueActionAsync(() => value = read()).Wait();
+        return value;
+    }
+
+    /// <summary>Waits until the description, read on the UI dispatcher where the status changes, is as expected.</summary>
+    public static async Task Expect(string expected, Func<string> actual)
+    {
+        var last = string.Empty;
+        try
+        {
+            await WaitForAsync(() => (last = OnUi(actual)) == expected);
+        }
+        catch (TimeoutException)
+        {
+            Assert.Equal(expected, last);
+        }
+    }
+
+    /// <summary>The playing and the queued sequence names, as "playing|queued,queued".</summary>
+    public static string Queues(IShowPlayerStatus status) =>
+        string.Join(",", status.PlayingQueue.Items.Select(i => i.Name)) + "|" + string.Join(",", status.UpcomingQueue.Items.Select(i => i.Name));
 
     /// <summary>Waits until every action queued on the UI dispatcher so far has run.</summary>
     public static Task FlushDispatcherAsync() => UIDispatcher.QueueActionAsync(() => { });
