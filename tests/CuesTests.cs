@@ -134,13 +134,21 @@ public class CuesTests
         Assert.Equal((TimecodeMode.Leader, SyncMode.Leader), (state.CurrentMode, status.SyncMode));
 
         // The player sends its position on each tick; after the pause the last one sent is the
-        // position the status shows.
+        // position the status shows, and with nothing playing the frame holds there.
         controller.Play(Options(WriteSequence(fixture, "a")));
         await TrayFixture.WaitForAsync(() => OnUi(() => status.PlayingQueue.Items.FirstOrDefault()?.PlayedDuration) > TimeSpan.FromSeconds(0.5));
         controller.Pause(StopOption.NormalStop);
-        await TrayFixture.WaitForAsync(() => OnUi(() => status.IsPaused));
-        var position = OnUi(() => status.PlayingQueue.Items[0].PlayedDuration);
-        Assert.Equal((long)Math.Floor(position.TotalSeconds * 25), state.NextFrame().TotalFrames);
+        await TrayFixture.WaitForAsync(() => OnUi(() => status.IsPaused) && !state.AutoIncrement);
+        var frame = (long)Math.Floor(OnUi(() => status.PlayingQueue.Items[0].PlayedDuration).TotalSeconds * 25);
+        Assert.Equal([frame, frame, frame], new[] { state.NextFrame(), state.NextFrame(), state.NextFrame() }.Select(t => t.TotalFrames));
+
+        controller.Resume();
+        await TrayFixture.WaitForAsync(() => state.AutoIncrement);
+        controller.Stop();
+        await TrayFixture.WaitForAsync(() => !state.AutoIncrement);
+        var stopped = state.NextFrame().TotalFrames;
+        Assert.True(stopped > frame);
+        Assert.Equal([stopped, stopped], new[] { state.NextFrame(), state.NextFrame() }.Select(t => t.TotalFrames));
 
         controller.SetPlayerMode(PlayerMode.TimecodeFollower);
         var received = Timecode.FromTime(1, 2, 3, 4, FrameRate.Fps25);

@@ -101,6 +101,12 @@ public class ShowPlayerTests
         await Expect("False AfterCurrentSequence a|b,c", () => $"{status.IsLooping} {status.PendingStopOption} {Queues(status)}");
         controller.Stop();
         await Expect("Stopped |", () => $"{status.PlaybackState} {Queues(status)}");
+
+        // Paused after the current sequence, the show reads paused once that sequence ends.
+        controller.SetOnDemandShow(StopOption.NormalStop, ShowFile(fixture, "Short", [], [WriteSequence(fixture, "s", 150)], [], []), null, null);
+        await Expect("s|", () => Queues(status));
+        controller.Pause(StopOption.AfterCurrentSequence);
+        await Expect("Paused True |", () => $"{status.PlaybackState} {status.ActiveShow.IsPaused} {Queues(status)}");
     }
 
     [Fact]

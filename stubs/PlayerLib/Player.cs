@@ -56,6 +56,7 @@ public sealed class Player : IPlayer, IDisposable
     private int dimming = 100;
     private DateTime lastTick = DateTime.UtcNow;
     private int ticksSinceStatus;
+    private TimeSpan lastPosition;
 
     public Player(ILORActivation activation, PlayerEvents playerEvents, ILorMediaPlayer mediaPlayer)
     {
@@ -243,7 +244,7 @@ public sealed class Player : IPlayer, IDisposable
             Finish(skip: true);
     });
 
-    /// <summary>Restarts the current sequence, or after its first 3 seconds goes back one.</summary>
+    /// <summary>Within the current sequence's first 3 seconds goes back one; later, or with none before it, restarts the current sequence.</summary>
     public void Previous() => Change(() =>
     {
         if (current != null && (current.PlaybackPosition > TimeSpan.FromSeconds(3) || history.Count == 0))
@@ -431,6 +432,8 @@ public sealed class Player : IPlayer, IDisposable
         if (state == PlaybackState.Pausing)
         {
             state = PlaybackState.Paused;
+            if (show != null)
+                show.IsPaused = true;
             return;
         }
 
@@ -458,8 +461,11 @@ public sealed class Player : IPlayer, IDisposable
             report = current != null || ++ticksSinceStatus >= 10;
             if (report)
                 ticksSinceStatus = 0;
-            if (current != null && state == PlaybackState.Playing)
-                playerEvents.OnSendTimecode(new TimecodeStatus(1, current.PlaybackPosition));
+            // While no sequence plays the count is 0 and the last position is kept.
+            if (current != null)
+                lastPosition = current.PlaybackPosition;
+            var playing = current != null && state is PlaybackState.Playing or PlaybackState.Pausing;
+            playerEvents.OnSendTimecode(new TimecodeStatus(playing ? 1 : 0, lastPosition));
         }
 
         if (report)
