@@ -151,18 +151,21 @@ public class RemoteTests
         Assert.Equal("Paired", (await replies.Reader.ReadAsync(timeout.Token)).Type);
         await TrayFixture.WaitForAsync(() => cloud.CloudStatus == CloudStatus.Paired);
 
-        async Task<JsonElement> Ask(string type, string command)
+        async Task<JsonElement> Ask(string type, string command, object? arguments = null)
         {
-            var request = JsonSerializer.Serialize(new { Type = type, Command = command, Request = new { ListenForChanges = false } });
+            var request = JsonSerializer.Serialize(new { Type = type, Command = command, Request = arguments ?? new { ListenForChanges = false } });
             Assert.True(await phone.InvokeAsync<bool>("Command", request));
             var reply = await replies.Reader.ReadAsync(timeout.Token);
             Assert.Equal("Response", reply.Type);
             return JsonDocument.Parse(reply.Message).RootElement;
         }
 
+        // The phone drives the player: the volume it sets is the player's and the next status shows it.
+        Assert.NotEqual(37, bootstrap.ShowPlayerController.Volume);
+        Assert.Equal("SetVolume", (await Ask("ShowPlayer", "SetVolume", new { Volume = 37 })).GetProperty("Command").GetString());
         var status = await Ask("ShowPlayer", "UpdatePlayerStatus");
         Assert.Equal("PlayerStatus", status.GetProperty("Category").GetString());
-        Assert.Equal(bootstrap.ShowPlayerController.Volume, status.GetProperty("Response").GetProperty("Data").GetProperty("VolumeLevel").GetInt32());
+        Assert.Equal((37, 37), (bootstrap.ShowPlayerController.Volume, status.GetProperty("Response").GetProperty("Data").GetProperty("VolumeLevel").GetInt32()));
         Assert.Equal("GetCommandList", (await Ask("ShowTestConsole", "ShowTestConsole")).GetProperty("Category").GetString());
         Assert.Equal("PreviewList", (await Ask("TestConsole", "GetPreviews")).GetProperty("Category").GetString());
         Assert.Equal("NetworkStatus", (await Ask("Networks", "UpdateNetworkStatus")).GetProperty("Category").GetString());

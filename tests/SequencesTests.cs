@@ -133,8 +133,14 @@ public class SequencesTests
         await using var fixture = new TrayFixture();
         File.WriteAllText(fixture.PathOf("online.json"), "{\"Links\": {\"getRallerex\": \"http://127.0.0.1/store\"}}");
         var bootstrap = await fixture.StartAsync();
+        var (license, shows) = (bootstrap.LicenseController, bootstrap.ShowsController);
+        var activation = license.LORActivation;
 
-        Assert.Equal("http://127.0.0.1/store", bootstrap.LicenseController.LORStoreUrl);
-        Assert.Same(LORActivation.Instance, bootstrap.LicenseController.LORActivation);
+        Assert.Equal("http://127.0.0.1/store", license.LORStoreUrl);
+        Assert.Same(LORActivation.Instance, activation);
+        // Started without a licence, the page shows the demo and the shows page gates its features.
+        Assert.Equal((false, true, "Demo", null, null), (activation.IsActivated, activation.DemoMode, activation.FeatureLevelName, activation.LicenseHolder, activation.LicenseKey));
+        Assert.Equal(new[] { false, false, false, false, false },
+            new[] { shows.AreOnDemandShowsAllowed, shows.AreBackgroundPlaylistsAllowed, shows.AreStartupPlaylistsAllowed, shows.AreShutdownPlaylistsAllowed, shows.AreInteractiveGroupsAllowed });
     }
 }
