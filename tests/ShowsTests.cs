@@ -59,6 +59,8 @@ public class ShowsTests
         await fixture.Bootstrap!.DisposeAsync();
         var reloaded = Assert.Single((await fixture.StartAsync()).ShowsController.GetShows());
         Assert.Equal(show, reloaded);
+        Assert.Single(new HashSet<Shows.InteractiveGroup> { group, new Shows.InteractiveGroup(group) });
+        Assert.Single(new HashSet<Shows.Playlist> { show.Musical, new Shows.Playlist(show.Musical) });
         Assert.True(reloaded.IsActive);
         Assert.Equal(ShowScheduleEntry.MaxTime, reloaded.ScheduleEntries[0].EndTime);
         Assert.Equal(InteractiveGroupType.MagicToy, reloaded.InteractiveGroups[0].Type);

@@ -64,9 +64,8 @@ internal sealed partial class PlaybackItemViewModel : ObservableObject, IPlaybac
         TimeSpan duration = info.PlaybackDuration;
         TimeSpan playedDuration = info.PlaybackPosition;
         var time = info.UtcStartTime.ToLocalTime();
-        // A start time equal to DateTime.MinValue after local conversion is treated as unset and
-        // replaced by fallbackStart.
-        var startTime = time == DateTime.MinValue ? fallbackStart : time;
+        // A UTC start time of DateTime.MinValue is treated as unset and replaced by fallbackStart.
+        var startTime = info.UtcStartTime == DateTime.MinValue ? fallbackStart : time;
 
         Name = info.Name;
         StartTime = startTime;

@@ -63,6 +63,7 @@ public partial class CueListItem : ObservableObject
                 Repeat = cue.RepeatTimes > 0 ? $"x{cue.RepeatTimes}" : null;
                 ShowRepeat = Repeat != null;
                 OnPropertyChanged(nameof(Cue));
+                OnPropertyChanged(nameof(Title));
             }
         }
     }

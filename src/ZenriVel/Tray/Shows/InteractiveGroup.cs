@@ -152,10 +152,9 @@ namespace ZenriVel.Tray.Shows
         }
 
         /// <summary>
-        /// The collection's own hash code is by reference, while Equals compares the trigger
-        /// entries item by item.
+        /// Equals compares the trigger entries item by item, so only their count is hashed.
         /// </summary>
-        public override int GetHashCode() => Type.GetHashCode() ^ Name.GetHashCode() ^ TriggeredSequences.GetHashCode() ^ LightsOffAtEnd.GetHashCode();
+        public override int GetHashCode() => Type.GetHashCode() ^ Name.GetHashCode() ^ TriggeredSequences.Count.GetHashCode() ^ LightsOffAtEnd.GetHashCode();
 
         public override bool Equals(object obj) => Equals(obj as InteractiveGroup);
 

@@ -210,7 +210,7 @@ namespace ZenriVel.Tray.Shows
 
         public override int GetHashCode()
         {
-            return Sequences.GetHashCode();
+            return Sequences.Count.GetHashCode();
         }
 
         private void OnSequenceCollectionChanged(object? sender, NotifyCollectionChangedEventArgs c)
