@@ -5,6 +5,8 @@ using System.Text;
 using System.Text.Json;
 using System.Threading.Channels;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using RelayServer;
@@ -37,18 +39,19 @@ public class RemoteTests
         return bytes;
     }
 
-    /// <summary>Sends an OSC message with one float argument to 127.0.0.1.</summary>
-    private static async Task SendOscAsync(int port, string address, float value)
+    /// <summary>Sends an OSC message with float arguments to 127.0.0.1.</summary>
+    private static async Task SendOscAsync(int port, string address, params float[] values)
     {
-        var argument = new byte[4];
-        BinaryPrimitives.WriteSingleBigEndian(argument, value);
-        var packet = Padded(address).Concat(Padded(",f")).Concat(argument).ToArray();
+        var arguments = new byte[4 * values.Length];
+        for (var i = 0; i < values.Length; i++)
+            BinaryPrimitives.WriteSingleBigEndian(arguments.AsSpan(4 * i), values[i]);
+        var packet = Padded(address).Concat(Padded("," + new string('f', values.Length))).Concat(arguments).ToArray();
         using var udp = new UdpClient();
         await udp.SendAsync(packet, new IPEndPoint(IPAddress.Loopback, port));
     }
 
     [Fact]
-    public async Task OscVolumeMessage_ChangesPlayerVolume()
+    public async Task OscVolumeAndTriggerMessages_ReachThePlayer()
     {
         await using var fixture = new TrayFixture();
         var port = FreeUdpPort();
@@ -61,6 +64,10 @@ public class RemoteTests
 
         await TrayFixture.WaitForAsync(() => bootstrap.ShowPlayerController.Status.VolumeLevel == 40);
         Assert.Equal(40, bootstrap.ShowPlayerController.Volume);
+
+        // A trigger takes network, unit and input.
+        await SendOscAsync(port, "/LMSPlayer/Trigger", 0, 1, 2);
+        await TrayFixture.WaitForAsync(() => bootstrap.ShowPlayerController.GetFormattedLogText().Contains("Trigger 0:01 input 2"));
     }
 
     [Fact]
@@ -169,6 +176,37 @@ public class RemoteTests
         Assert.Equal("GetCommandList", (await Ask("ShowTestConsole", "ShowTestConsole")).GetProperty("Category").GetString());
         Assert.Equal("PreviewList", (await Ask("TestConsole", "GetPreviews")).GetProperty("Category").GetString());
         Assert.Equal("NetworkStatus", (await Ask("Networks", "UpdateNetworkStatus")).GetProperty("Category").GetString());
+    }
+
+    /// <summary>A relay whose first Pair call fails after the connection has started.</summary>
+    public sealed class FailFirstPairHub : Hub
+    {
+        private static int calls;
+
+        public async Task Pair(string holder, string key, string displayNumber, string extra)
+        {
+            if (Interlocked.Increment(ref calls) == 1)
+                throw new HubException("busy");
+            await Clients.Caller.SendAsync("ConnectResponse", "ConnectResult", Context.ConnectionId, "Connected");
+        }
+    }
+
+    [Fact]
+    public async Task CloudRelay_FailedPair_IsRetriedOnTheStartedConnection()
+    {
+        await using var fixture = new TrayFixture();
+        var builder = WebApplication.CreateBuilder();
+        builder.WebHost.UseUrls("http://127.0.0.1:0");
+        builder.Services.AddSignalR();
+        await using var relay = builder.Build();
+        relay.MapHub<FailFirstPairHub>("/relay");
+        await relay.StartAsync();
+        await File.WriteAllTextAsync(fixture.PathOf("online.json"), JsonSerializer.Serialize(new { CloudUrl = relay.Urls.Single() + "/relay" }));
+        LORActivation.Instance.SetForTest(true, "Holder", "KEY-1");
+        var cloud = (await fixture.StartAsync()).MobileCloudController;
+
+        await cloud.ToggleCloudConnectionEnabledAsync();
+        await TrayFixture.WaitForAsync(() => cloud.CloudStatus == CloudStatus.ConnectedAlone, 10000);
     }
 
     [Fact]

@@ -141,7 +141,9 @@ public sealed class MobileCloudController : IAsyncDisposable
             try
             {
                 _pairing = true;
-                await connection.StartAsync();
+                // A connection left started by a failed Pair is reused on the next try.
+                if (connection.State == HubConnectionState.Disconnected)
+                    await connection.StartAsync();
                 _logger?.LogInformation("Cloud Connection established, pairing...");
                 await connection.InvokeAsync("Pair", BootstrapController.LORActivation.LicenseHolder, BootstrapController.LORActivation.LicenseKey, BootstrapController.TraySettings.Settings.DisplayNumber.ToString(), "");
                 result = true;
@@ -198,8 +200,15 @@ public sealed class MobileCloudController : IAsyncDisposable
                 // Status objects are built on the UI dispatcher because the player status is
                 // mutated there; building it on the timer thread could read a half-updated state.
                 await UIDispatcher.QueueActionAsync(() => response = MakePlayerStatusResponse(BootstrapController.ShowPlayerController.Status), UIDispatcherPriority.Normal);
-                if (response != null)
-                    await connection.InvokeAsync("UpdateToCloud", token, JsonSerializer.Serialize(response));
+                try
+                {
+                    if (response != null)
+                        await connection.InvokeAsync("UpdateToCloud", token, JsonSerializer.Serialize(response));
+                }
+                catch (Exception ex)
+                {
+                    _logger?.LogWarning(ex, "Player status push to cloud failed");
+                }
             }
         }
     }
@@ -438,12 +447,20 @@ public sealed class MobileCloudController : IAsyncDisposable
     /// </summary>
     private async void NetworksControllerOnNetworkStatusChanged(object? sender, NetworkStatusChangedEventArgs e)
     {
-        if (_connection != null)
+        var connection = _connection;
+        if (connection != null)
         {
             if (CloudStatus == CloudStatus.Paired && _networkStatusToken != null)
             {
                 var response = JsonSerializer.Serialize(BuildNetworksResponse(e.Networks));
-                await _connection.InvokeAsync("UpdateToCloud", _networkStatusToken, response).ConfigureAwait(false); //let's not link the UI thread for this
+                try
+                {
+                    await connection.InvokeAsync("UpdateToCloud", _networkStatusToken, response).ConfigureAwait(false); //let's not link the UI thread for this
+                }
+                catch (Exception ex)
+                {
+                    _logger?.LogWarning(ex, "Network status push to cloud failed");
+                }
             }
         }
     }

@@ -222,21 +222,22 @@ namespace ZenriVel.Tray.MobileComm
 
         private void Cmd_Trigger(OscMessage message)
         {
-            // At least four arguments are required even though only the first three are read.
-            if (message.Count > 3 && message.Error == OscPacketError.None)
+            // The network, unit and input arguments are read; any further argument is ignored.
+            if (message.Count > 2 && message.Error == OscPacketError.None)
             {
                 try
                 {
-                    // Convert.ToByte and Convert.ToInt16 throw on negative or oversized values, so
+                    // Convert.ToByte and Convert.ToInt16 throw on values out of their range, so
                     // those land in the catch below instead of the range check.
                     byte network = Convert.ToByte(message[0]);
                     byte unitId = Convert.ToByte(message[1]);
                     short inputNumber = Convert.ToInt16(message[2]);
 
                     // The network must be below the configured network count; unit ids above 240
-                    // and input numbers above 512 are rejected.
+                    // and input numbers below 0 or above 512 are rejected.
                     if(network < NetworkPreferences.Instance.TotalLorNetworks 
                         && unitId <= 240
+                        && inputNumber >= 0
                         && inputNumber <= 512
                         )
                     {

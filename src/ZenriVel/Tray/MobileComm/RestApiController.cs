@@ -80,9 +80,13 @@ public sealed class RestApiController : IAsyncDisposable
 
         MapPlayerCommands(player);
 
-        _ = restApi.RunAsync();
-
-        logger.LogInformation(UI.Strings.Tray_Rest_API_Server_Listening + port.ToString());
+        restApi.StartAsync().ContinueWith(t =>
+        {
+            if (t.IsFaulted)
+                logger.LogError(t.Exception, "REST API failed to start on port " + port);
+            else
+                logger.LogInformation(UI.Strings.Tray_Rest_API_Server_Listening + port.ToString());
+        });
     }
 
     public async Task StopAsync()
