@@ -96,6 +96,8 @@ public class NetworksTests : IDisposable
         var noPort = new LORSerialNetwork { NetworkNumber = 1, Speed = LORNetworkSpeed.Speed115200 };
         var raised = new List<NetworkStatusChangedEventArgs>();
         networks.NetworkStatusChanged += (_, e) => raised.Add(e);
+        var overallChanged = false;
+        networks.OverallStatusChanged += (_, _) => overallChanged = true;
         await OnUi(() =>
         {
             networks.SaveNetwork(ready);
@@ -107,6 +109,7 @@ public class NetworksTests : IDisposable
         Assert.Equal(CommunicationStatus.Ready, ready.Status.CommunicationStatus);
         Assert.Equal(CommunicationStatus.Error, noPort.Status.CommunicationStatus);
         Assert.Equal(CommunicationStatus.Error, networks.OverallStatus);
+        Assert.True(overallChanged);
         await TrayFixture.FlushDispatcherAsync();
         Assert.Contains(raised, e => e.ChangedNetworks.Contains(ready));
     }

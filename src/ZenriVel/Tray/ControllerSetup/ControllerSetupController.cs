@@ -216,8 +216,9 @@ namespace ZenriVel.Tray.ControllerSetup
         }
 
         /// <summary>
-        /// Only the last two bytes are varied. Every third-octet value is combined with the same
-        /// low-byte range, for example .1 to .254.
+        /// Only the last two bytes are varied. The low byte starts at the first address in the
+        /// first third-octet block, ends at the last address in the last one, and spans 0 to 255
+        /// in between.
         /// </summary>
         private static IEnumerable<IPAddress> IpRange(byte[] firstAddress, byte[] lastAddress)
         {
@@ -232,7 +233,7 @@ namespace ZenriVel.Tray.ControllerSetup
                 for (int high = firstHigh; high <= lastHigh; high++)
                 {
                     currentAddress[currentAddress.Length - 2] = (byte)high;
-                    for (int low = firstLow; low <= lastLow; low++)
+                    for (int low = high == firstHigh ? firstLow : 0; low <= (high == lastHigh ? lastLow : 255); low++)
                     {
                         currentAddress[currentAddress.Length - 1] = (byte)low;
                         yield return new IPAddress(currentAddress);

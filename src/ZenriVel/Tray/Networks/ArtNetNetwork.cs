@@ -41,8 +41,9 @@ public sealed class ArtNetNetwork : IPNetwork, IEquatable<ArtNetNetwork>, IDmxNe
             if (SetProperty(ref _startDmxUniverse, value))
             {
                 UpdateDesc();
-                // Sorts by start universe, e.g. universe 5 gives 75000.
+                // Sorts by start universe, e.g. universe 5 gives 70005.
                 SortCode = 70000 + _startDmxUniverse;
+                OnPropertyChanged(nameof(DmxUniverseCount));
             }
         }
     }

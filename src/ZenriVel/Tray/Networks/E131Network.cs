@@ -31,6 +31,7 @@ public sealed class E131Network : IPNetwork, IDmxNetwork, IEquatable<E131Network
                 UpdateDesc();
                 // Sorts by start universe, e.g. universe 12 gives 70012.
                 SortCode = 70000 + _startDmxUniverse;
+                OnPropertyChanged(nameof(DmxUniverseCount));
             }
         }
     }

@@ -74,7 +74,14 @@ namespace ZenriVel.Tray.Networks
         public CommunicationStatus OverallStatus
         {
             get => _overallStatus;
-            private set => _overallStatus = value;
+            private set
+            {
+                if (_overallStatus != value)
+                {
+                    _overallStatus = value;
+                    OverallStatusChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
         }
 
         /// <summary>
@@ -651,16 +658,16 @@ namespace ZenriVel.Tray.Networks
             try
             {
                 using var manObj = new ManagementObjectSearcher(
-                    "SELECT DeviceID, Name, DriverVersion, Description, MaximumBaudRate FROM Win32_SerialPort WHERE Caption LIKE 'USB Serial Port %';");
+                    "SELECT Caption, DeviceID, Name, DriverVersion, Description, MaximumBaudRate FROM Win32_SerialPort WHERE Caption LIKE 'USB Serial Port %';");
                 
                 foreach (var queryObj in manObj.Get().OfType<ManagementObject>())
                 {
-                    // Caption is read although the query does not select it. Any failure here is
-                    // caught below and yields an empty list.
+                    // Any failure here is caught below and yields an empty list.
                     var name = queryObj["Caption"] as string;
                     // A reported maximum of 115200 or less caps the speed. Anything higher, or a 0
                     // or missing value, gives 1000000. Convert turns null into 0.
-                    var maxSpeed = Convert.ToInt32(queryObj["MaximumBaudRate"]) <= 115200 ? LORNetworkSpeed.Speed115200 : LORNetworkSpeed.Speed1000000;
+                    var maxBaudRate = Convert.ToInt32(queryObj["MaximumBaudRate"]);
+                    var maxSpeed = maxBaudRate > 0 && maxBaudRate <= 115200 ? LORNetworkSpeed.Speed115200 : LORNetworkSpeed.Speed1000000;
 
                     if (!string.IsNullOrWhiteSpace(name))
                     {
@@ -910,12 +917,14 @@ namespace ZenriVel.Tray.Networks
         /// <inheritdoc />
         public void Dispose()
         {
-            // A second Dispose does nothing. The status and log event handlers are not detached,
-            // so the controller stays referenced by those sources.
+            // A second Dispose does nothing.
             if (disposedValue)
             {
                 return;
             }
+            Outputs.NetworksStatusUpdated -= OnNetworksStatusUpdated;
+            CommunicationLog.MessageAdded -= CommunicationLogMessageAdded;
+            CommunicationLog.MessagesCleared -= CommunicationLogMessagesCleared;
             _checkPendingStatusTimer.Stop();
             _checkPendingStatusTimer.Elapsed -= OnCheckPendingStatusTimerElapsed;
             _checkPendingStatusTimer.Dispose();
