@@ -101,10 +101,14 @@ namespace ZenriVel.Tray.Sequences
 
                     MediaFilepath = newMediaFilepath ?? string.Empty;
                     MediaFileExists = File.Exists(MediaFilepath);
-                    // An empty media path leaves MediaFileName as it was.
+                    // An empty media path clears MediaFileName.
                     if (!string.IsNullOrEmpty(MediaFilepath))
                     {
                         MediaFileName = Path.GetFileNameWithoutExtension(MediaFilepath);
+                    }
+                    else
+                    {
+                        MediaFileName = string.Empty;
                     }
                 }
                 else
@@ -112,6 +116,7 @@ namespace ZenriVel.Tray.Sequences
                     Duration = TimeSpan.Zero;
                     PreviewName = string.Empty;
                     IsAnimation = false;
+                    ReadErrors = string.Empty;
 
                     MediaFilepath = string.Empty;
                     MediaFileName = string.Empty;

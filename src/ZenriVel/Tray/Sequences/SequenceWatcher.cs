@@ -160,8 +160,14 @@ public sealed class SequenceWatcher : ISequenceWatcher, IDisposable
             }
             catch (Exception ex)
             {
-                // The entry stays in trackedDirectories after a failure, so later calls skip this
-                // directory and the timer never retries it.
+                // A failed directory is dropped and queued, as in FileChanged_Error, so the timer
+                // retries it.
+                if (this.trackedDirectories.TryRemove(directory, out _))
+                {
+                    this.filepathsToWatch.Enqueue(directory);
+                }
+
+                watcher.Dispose();
                 this.logger?.LogWarning(ex, Strings.Warning_FailedToWatchForSequenceFileChangesAtDirectory, directory);
             }
         }
