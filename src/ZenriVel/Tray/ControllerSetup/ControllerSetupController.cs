@@ -16,18 +16,18 @@ namespace ZenriVel.Tray.ControllerSetup
     {
 
 
-        private readonly ILogger? LoggerE;
-        private readonly IBootstrapController BootstrapControllerE;
-        private readonly ObservableCollection<NetworkInterfaceInfo> NetworkInterfacesI;
-        private NetworkInterfaceInfo? SelectedNetworkN;
-        private ControllerSetupMode SetupModeB;
+        private readonly ILogger? _logger;
+        private readonly IBootstrapController _bootstrapController;
+        private readonly ObservableCollection<NetworkInterfaceInfo> _networkInterfaces;
+        private NetworkInterfaceInfo? _selectedNetwork;
+        private ControllerSetupMode _setupMode;
 
 
         public ControllerSetupController(ILogger logger, IBootstrapController bootstrapController)
         {
-            LoggerE = logger;
-            BootstrapControllerE = bootstrapController;
-            NetworkInterfacesI = new();
+            _logger = logger;
+            _bootstrapController = bootstrapController;
+            _networkInterfaces = new();
             UpdateNetworkInterfaces();
         }
 
@@ -35,7 +35,7 @@ namespace ZenriVel.Tray.ControllerSetup
 
         public event EventHandler<NetworkInterfaceInfo>? SelectedNetworkChanged;
 
-        public ObservableCollection<NetworkInterfaceInfo> NetworkInterfaces => NetworkInterfacesI;
+        public ObservableCollection<NetworkInterfaceInfo> NetworkInterfaces => _networkInterfaces;
 
         /// <summary>
         /// Set only when an interface raises Selected, or cleared by UpdateNetworkInterfaces.
@@ -43,12 +43,12 @@ namespace ZenriVel.Tray.ControllerSetup
         /// </summary>
         public NetworkInterfaceInfo? SelectedNetwork
         {
-            get => SelectedNetworkN;
+            get => _selectedNetwork;
             private set
             {
-                if (SelectedNetworkN != value)
+                if (_selectedNetwork != value)
                 {
-                    SelectedNetworkN = value;
+                    _selectedNetwork = value;
                     SelectedNetworkChanged?.Invoke(this, value!);
                 }
             }
@@ -56,12 +56,12 @@ namespace ZenriVel.Tray.ControllerSetup
 
         public ControllerSetupMode SetupMode
         {
-            get => SetupModeB;
+            get => _setupMode;
             set
             {
-                if (SetupModeB != value)
+                if (_setupMode != value)
                 {
-                    SetupModeB = value;
+                    _setupMode = value;
                     ModeChanged?.Invoke(this, value);
                 }
             }
@@ -73,14 +73,14 @@ namespace ZenriVel.Tray.ControllerSetup
         /// </summary>
         public async Task ScanNetworkAsync(int timeOut, NetworkScanResult scanResult)
         {
-            NetworkInterfaceInfo? iface = SelectedNetworkN;
+            NetworkInterfaceInfo? iface = _selectedNetwork;
             if (iface is null)
             {
                 scanResult.ErrorMessage = "Cannot start network scan no interface selected.";
                 return;
             }
 
-            LoggerE?.LogInformation($"Scanning network for IP Address {iface.IPAddress} with mask {iface.Mask}");
+            _logger?.LogInformation($"Scanning network for IP Address {iface.IPAddress} with mask {iface.Mask}");
             byte[] maskBytes = iface.Mask.GetAddressBytes();
             byte[] ipBytes = iface.IPAddress.GetAddressBytes();
             // An IPv4 mask paired with an IPv6 address gives byte arrays of different lengths.
@@ -111,7 +111,7 @@ namespace ZenriVel.Tray.ControllerSetup
             // The host count is taken from the last three mask bytes only. For /24 it is 255 - 1 =
             // 254 and for /22 it is 1023 - 1 = 1022. A /32 mask gives -1 and a /31 mask gives 0.
             int ippCount = (reversedMask[reversedMask.Length - 3] << 16 | reversedMask[reversedMask.Length - 2] << 8 | reversedMask[reversedMask.Length - 1]) - 1;
-            LoggerE?.LogInformation($"Network Scan {ippCount} ips {string.Join('.', firstAddr)} to {string.Join('.', lastAddr)}");
+            _logger?.LogInformation($"Network Scan {ippCount} ips {string.Join('.', firstAddr)} to {string.Join('.', lastAddr)}");
             if (ippCount <= 0)
             {
                 scanResult.ErrorMessage = "Network Scan No ips to scan";
@@ -152,11 +152,11 @@ namespace ZenriVel.Tray.ControllerSetup
             {
                 iface.Selected -= Iface_Selected;
             }
-            NetworkInterfacesI.Clear();
+            _networkInterfaces.Clear();
             foreach (NetworkUtils.InterfaceInfo interfaceInfo in NetworkUtils.GetAllIpAddressesOnLocalMachine())
             {
                 var item = new NetworkInterfaceInfo(interfaceInfo.IPAddress, interfaceInfo.Mask, interfaceInfo.Gateways, interfaceInfo.InterfaceType, interfaceInfo.Description);
-                NetworkInterfacesI.Add(item);
+                _networkInterfaces.Add(item);
                 item.Selected += Iface_Selected;
             }
             SelectedNetwork = null;
