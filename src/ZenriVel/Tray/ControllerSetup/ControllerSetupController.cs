@@ -185,21 +185,21 @@ namespace ZenriVel.Tray.ControllerSetup
 
                     if (responseReceived)
                     {
-                        string responseString = "http://" + address?.ToString();
-                        string webPage = await ZenriVel.DotNetShared.Online.OnlineClient.Instance.DownloadStringAsync(responseString);
+                        string url = "http://" + address?.ToString();
+                        string webPage = await ZenriVel.DotNetShared.Online.OnlineClient.Instance.DownloadStringAsync(url);
                         int startIndex = webPage.IndexOf("<title", StringComparison.OrdinalIgnoreCase);
                         // The host name is the HTML-decoded text between <title ...> and </title.
                         // It stays empty if either tag is not found.
                         if (startIndex > 0)
                         {
-                            int emIndex = webPage.IndexOf(">", startIndex, StringComparison.OrdinalIgnoreCase);
-                            if (emIndex > 0)
+                            int tagEndIndex = webPage.IndexOf(">", startIndex, StringComparison.OrdinalIgnoreCase);
+                            if (tagEndIndex > 0)
                             {
-                                int endIndex = webPage.IndexOf("</title", emIndex, StringComparison.OrdinalIgnoreCase);
-                                int count = endIndex - emIndex - 1;
+                                int endIndex = webPage.IndexOf("</title", tagEndIndex, StringComparison.OrdinalIgnoreCase);
+                                int count = endIndex - tagEndIndex - 1;
                                 if (count > 0)
                                 {
-                                    string titleString = webPage.Substring(emIndex + 1, count);
+                                    string titleString = webPage.Substring(tagEndIndex + 1, count);
                                     hostName = WebUtility.HtmlDecode(titleString);
                                 }
                             }
