@@ -12,7 +12,7 @@ namespace ZenriVel.Tray.ControllerSetup
         #region Fields
 
         // Is Selected / Checked Box bol value
-        private bool bindablePrimitive_Selected;
+        private bool isSelected;
 
         // The IP address of this interface
         private readonly IPAddress ipAddress;
@@ -99,16 +99,16 @@ namespace ZenriVel.Tray.ControllerSetup
         /// </summary>
         public bool IsSelected
         {
-            get => this.bindablePrimitive_Selected;
+            get => this.isSelected;
             set
             {
                 // Assigning the current value again raises nothing.
-                if (this.bindablePrimitive_Selected != value)
+                if (this.isSelected != value)
                 {
-                    this.bindablePrimitive_Selected = value;
+                    this.isSelected = value;
                     // Only a change to true notifies. Deselecting is silent, so subscribers hear
                     // of selections but not clears.
-                    if (this.bindablePrimitive_Selected)
+                    if (this.isSelected)
                     {
                         // The field is read once here, so a handler removed on another thread
                         // cannot cause a null call.

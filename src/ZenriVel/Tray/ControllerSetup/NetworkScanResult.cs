@@ -25,13 +25,13 @@ namespace ZenriVel.Tray.ControllerSetup
         /// <summary>
         /// Creates a new scan result item
         /// </summary>
-        /// <param name="iPAddress"></param>
+        /// <param name="ipAddress"></param>
         /// <param name="title"></param>
         /// <param name="responseReceived"></param>
-        public ScanResultItem(IPAddress iPAddress, string title, bool responseReceived)
+        public ScanResultItem(IPAddress ipAddress, string title, bool responseReceived)
         {
             // These values are set once here, and the class offers no way to change them later.
-            this.ipaddress=iPAddress;
+            this.ipaddress=ipAddress;
             this.title = title;
             this.responseReceived = responseReceived;
         }
