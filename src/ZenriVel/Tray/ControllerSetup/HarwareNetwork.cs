@@ -113,7 +113,7 @@ public class HarwareNetwork : INotifyPropertyChanged
     
     internal void StandaloneData(byte unitId, byte seqData)
     {
-        this.Serial.StandaloneData(unitId, 4, seqData);
+        this.Serial.StandaloneData(unitId, (byte)SequenceCommands.cSeqDownLoadData, seqData);
     }
 
     /// <summary>
