@@ -737,20 +737,20 @@ namespace ZenriVel.Tray.Networks
                 foreach (var device in ftdiDeviceList)
                 {
                     // Devices with a blank serial number cannot be addressed and are skipped. An
-                    // empty description falls back to the serial number as the shown id.
+                    // empty description falls back to the serial number as the shown name.
                     var serialNumber = device.SerialNumber.Trim();
                     if (string.IsNullOrEmpty(serialNumber))
                     {
                         continue;
                     }
 
-                    var adapterId = device.Description;
-                    if (string.IsNullOrEmpty(adapterId))
+                    var adapterName = device.Description;
+                    if (string.IsNullOrEmpty(adapterName))
                     {
-                        adapterId = serialNumber;
+                        adapterName = serialNumber;
                     }
 
-                    adapterInfos.Add(new DmxAdapterInfo(serialNumber, adapterId));
+                    adapterInfos.Add(new DmxAdapterInfo(serialNumber, adapterName));
                 }
             }
             catch (Exception e)
