@@ -127,7 +127,7 @@ public class SDCardShowConfig
                     switch (fileVer)
                     {
                     // Version 2 or below loads; a higher number is rejected.
-                    case > 2:
+                    case > FileVersion:
                         throw new InvalidOperationException(Resources.SDCardCreatedWithLaterVersion);
                     }
 
