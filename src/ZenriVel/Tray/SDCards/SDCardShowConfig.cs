@@ -111,15 +111,15 @@ public class SDCardShowConfig
                 switch (reader.Name)
                 {
                 case "JSDSCFGV2":
-                    string? fileVerAttR = reader.GetAttribute("fileversion");
+                    string? fileVerAttrib = reader.GetAttribute("fileversion");
                     newCfg.CardId = reader.GetAttribute("cardUUID");
                     newCfg.CreatedAt = reader.GetAttribute("dateStamp");
-                    if (fileVerAttR == null)
+                    if (fileVerAttrib == null)
                     {
                         throw new FileFormatException(Resources.SDCardMissingFileVersion);
                     }
 
-                    if (!int.TryParse(fileVerAttR, out int fileVer))
+                    if (!int.TryParse(fileVerAttrib, out int fileVer))
                     {
                         throw new FileFormatException(Resources.SDCardInvalidFileVersion);
                     }
@@ -353,8 +353,8 @@ public class SDCardShowConfig
         {
             // The first nibble goes into the low half and the second into the high half. Example:
             // speeds 3 then 7 give 0x73.
-            int size = DequeueNibble() & 0x0f;
-            return (byte)(((DequeueNibble() & 0x0f) << 4) | size);
+            int lowNibble = DequeueNibble() & 0x0f;
+            return (byte)(((DequeueNibble() & 0x0f) << 4) | lowNibble);
         }
     }
 
@@ -443,7 +443,7 @@ public class SDCardShowConfig
     {
         byte[] buffer = new byte[512];
 
-        NibbleQueue loraOrEloraPorts = new();
+        NibbleQueue speedOfPorts = new();
         NibbleQueue protocolOfPorts = new();
 
         // Link ports enqueue nothing, so later ports move up into earlier header slots and the
@@ -453,16 +453,16 @@ public class SDCardShowConfig
             switch (port.PortProtocol)
             {
             case PortProtocol.LOR:
-                loraOrEloraPorts.Enqueue((byte)port.PortSpeed);
+                speedOfPorts.Enqueue((byte)port.PortSpeed);
                 protocolOfPorts.Enqueue((byte)1);
                 break;
             case PortProtocol.ELOR:
-                loraOrEloraPorts.Enqueue((byte)port.PortSpeed);
+                speedOfPorts.Enqueue((byte)port.PortSpeed);
                 protocolOfPorts.Enqueue((byte)2);
                 break;
             case PortProtocol.DMX:
                 // DMX ports always store speed nibble 5 regardless of their PortSpeed.
-                loraOrEloraPorts.Enqueue(0x05);
+                speedOfPorts.Enqueue(0x05);
                 protocolOfPorts.Enqueue((byte)3);
                 break;
 
@@ -471,7 +471,7 @@ public class SDCardShowConfig
                 break;
 
             default:
-                loraOrEloraPorts.Enqueue(0x00);
+                speedOfPorts.Enqueue(0x00);
                 protocolOfPorts.Enqueue(0x00);
                 break;
             }
@@ -499,8 +499,8 @@ public class SDCardShowConfig
         }
         // Bytes 4 and 7 each pack two port speeds, so only the first four non-link ports reach the
         // header.
-        buffer[4] = loraOrEloraPorts.DequeueByte();
-        buffer[7] = loraOrEloraPorts.DequeueByte();
+        buffer[4] = speedOfPorts.DequeueByte();
+        buffer[7] = speedOfPorts.DequeueByte();
 
         const int HeaderAttribLen = 4;
         // Range counts seven items from Sunday, so indexes 0..6. A null day is skipped and its
@@ -587,7 +587,7 @@ public class SDCardShowConfig
         {
             // Cards with a missing or non-numeric number are skipped completely, so the Cards
             // order can differ from the numbering in the file.
-            if (!int.TryParse(reader.GetAttribute("number"), out int value))
+            if (!int.TryParse(reader.GetAttribute("number"), out int directorNumber))
             {
                 continue;
             }
@@ -620,7 +620,7 @@ public class SDCardShowConfig
                     bool isLink = XmlConvert.ToBoolean(linkedAttrib.ToLowerInvariant());
                     DirectorPort newPort = new()
                     {
-                        DirectorNumber = value,
+                        DirectorNumber = directorNumber,
                         PortNumber = portVal,
                         PortProtocol = ConvertToPortProtocol(isLink, protocolVal),
                         SequenceNetwork = XmlConvert.ToInt32(networkAttrib),
