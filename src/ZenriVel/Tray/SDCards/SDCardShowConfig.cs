@@ -454,16 +454,16 @@ public class SDCardShowConfig
             {
             case PortProtocol.LOR:
                 speedOfPorts.Enqueue((byte)port.PortSpeed);
-                protocolOfPorts.Enqueue((byte)1);
+                protocolOfPorts.Enqueue((byte)PortProtocol.LOR);
                 break;
             case PortProtocol.ELOR:
                 speedOfPorts.Enqueue((byte)port.PortSpeed);
-                protocolOfPorts.Enqueue((byte)2);
+                protocolOfPorts.Enqueue((byte)PortProtocol.ELOR);
                 break;
             case PortProtocol.DMX:
                 // DMX ports always store speed nibble 5 regardless of their PortSpeed.
                 speedOfPorts.Enqueue(0x05);
-                protocolOfPorts.Enqueue((byte)3);
+                protocolOfPorts.Enqueue((byte)PortProtocol.DMX);
                 break;
 
             // don't bother with "Link"
