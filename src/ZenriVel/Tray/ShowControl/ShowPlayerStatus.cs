@@ -1,87 +1,124 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Security.Cryptography;
+using System.Timers;
+using Timer = System.Timers.Timer;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ZenriVel.DotNetShared;
 using ZenriVel.DotNetShared.Shows;
+using ZenriVel.UI.Threading;
 using ZenriVel.PlayerLib;
 using ZenriVel.Tray.Sequences;
-using ZenriVel.UI.Threading;
+using Microsoft.Extensions.Logging;
 
 namespace ZenriVel.Tray.ShowControl;
 
 internal sealed partial class ShowPlayerStatus : ObservableObject, IShowPlayerStatus, IDisposable
 {
-    private readonly IShowScheduler _scheduler;
-    private readonly IPlayer _player;
-    private readonly ISequenceMetaProvider _metaProvider;
-    private readonly System.Timers.Timer _sundayCheckTimer;
-    private readonly object _syncHandle;
-    private bool _refreshActiveShowInfo = false;
+    private readonly ILogger logger = Global.LogFactory.CreateLogger<ShowPlayerStatus>();
 
-    private int _lastDayPulled = -1;
+    private readonly IShowScheduler showScheduler;
+    private readonly IPlayer sequencePlayer;
+    private readonly ISequenceMetaProvider sequenceMetaProvider;
+    private readonly Timer dateChangeTimer;
+    private readonly object upcomingShowsLock = new();
+    private int lastUpdateDayOfMonth = -1;
+    private bool checkForVideoMedia;
+    private PlayerMode playerMode;
+    private SyncMode syncMode;
 
-    public ShowPlayerStatus(IShowScheduler scheduler, IPlayer player, ISequenceMetaProvider metaProvider)
+    [ObservableProperty]
+    private PlaybackState playbackState = PlaybackState.Stopped;
+    [ObservableProperty]
+    private bool isPaused;
+    [ObservableProperty]
+    private bool isStopped = true;
+    [ObservableProperty]
+    private bool isLooping;
+    [ObservableProperty]
+    private bool isPlayingVideoMedia;
+    [ObservableProperty]
+    private bool isMuted;
+    [ObservableProperty]
+    private int volumeLevel;
+    [ObservableProperty]
+    private int dimmingLevel;
+    [ObservableProperty]
+    private StopOption? pendingStopOption;
+    [ObservableProperty]
+    private bool onDemandShowActive;
+    [ObservableProperty]
+    private IShowPlayerEvent activeShow = new ShowPlayerEvent();
+    [ObservableProperty]
+    private bool hasVideoMedia;
+
+
+    private readonly ShowPlayerEvent scheduledShow = new();
+    private readonly ShowPlayerEvent onDemandShow = new();
+    private readonly ObservableCollection<IShowPlayerEvent> upcomingShows = new();
+    private readonly PlaybackQueue playingQueue = new();
+    private readonly PlaybackQueue upcomingQueue = new();
+
+    public ObservableCollection<CueListItem> CueList { get; } = new();
+    public ObservableCollection<CueListItem> SelectedCues { get; } = new();
+
+    public ShowPlayerStatus(IShowScheduler showScheduler
+        , IPlayer sequencePlayer
+        , ISequenceMetaProvider sequenceMetaProvider)
     {
-        _scheduler = scheduler;
-        _player = player;
-        _metaProvider = metaProvider;
+        this.showScheduler = showScheduler;
+        this.sequencePlayer = sequencePlayer;
+        this.sequenceMetaProvider = sequenceMetaProvider;
 
-        _syncHandle = new object();
+        UpcomingShows = new ReadOnlyObservableCollection<IShowPlayerEvent>(this.upcomingShows);
 
-        // Report stopped until the first status update arrives from the player.
-        this.PlaybackState = PlaybackState.Stopped;
-        this.IsStopped = true;
-
-        // Holds an empty event rather than null, so HasActiveShow reads false and the file-path
-        // comparison in status updates has an object to read.
-        this.ActiveShow = new ShowPlayerEvent();   //Start with empty event as not expected to populate for a while with this class
-
-        this._upcomingShowsBacking = new ObservableCollection<IShowPlayerEvent>();
-        this._upcomingShows = new ReadOnlyObservableCollection<IShowPlayerEvent>(this._upcomingShowsBacking);
-
-        // Polls every 10 minutes, so a day change is picked up within 10 minutes after midnight.
-        _sundayCheckTimer = new System.Timers.Timer()
+        // The timer starts running here, before its handler is attached. A tick that lands in that
+        // gap has no handler to run, and the initial refresh below covers it.
+        dateChangeTimer = new Timer
         {
             Enabled = true,
-            Interval = 1000 * 60 * 10,  //10 minutes
-            AutoReset = true,
+            Interval = 600_000,//10 minutes
+            AutoReset = true
         };
-        _sundayCheckTimer.Elapsed += OnSundayCheck;
+        dateChangeTimer.Elapsed += this.DateChangeTimerOnElapsed;
 
-        _scheduler.ScheduleChanged += OnScheduleUpdated;
-        _player.StatusUpdated += OnPlayerStatusUpdated;
-        _player.ShowEnded += OnShowEnded;
+        this.showScheduler.ScheduleChanged += this.ShowScheduler_ScheduleChanged;
+        this.sequencePlayer.StatusUpdated += this.SequencePlayer_StatusUpdated;
+        this.sequencePlayer.ShowEnded += this.SequencePlayer_ShowEnded;
 
-        // Initial load, so the list is filled before any schedule change or show end.
-        RefreshUpcomingShows();
+        // This first refresh fills the list without waiting for a timer tick or a scheduler event.
+        UpdateUpcomingShows();
     }
 
 
-    public bool HasActiveShow => !string.IsNullOrEmpty(ActiveShow.Filepath);
-
-    private readonly ReadOnlyObservableCollection<IShowPlayerEvent> _upcomingShows;
-    public ReadOnlyObservableCollection<IShowPlayerEvent> UpcomingShows => _upcomingShows;
-
-    private readonly ObservableCollection<IShowPlayerEvent> _upcomingShowsBacking;
-
-
-    private readonly PlaybackQueue _playingQueue = new();
-    public IPlaybackQueue PlayingQueue => _playingQueue;
-
-    private readonly PlaybackQueue _upcomingQueue = new();
-    public IPlaybackQueue UpcomingQueue => _upcomingQueue;
-
-    private readonly ObservableCollection<CueListItem> _cueList = new();
-    public ObservableCollection<CueListItem> CueList => _cueList;
-
-
-
-    private void OnPlayerStatusUpdated(object? sender, SequencePlayerStatusUpdatedEventArgs e)
+    public PlayerMode PlayerMode
     {
-        // All property and queue changes run through the UI dispatcher at low priority, so bound
-        // views are updated there.
+        get => this.playerMode;
+        internal set => SetProperty(ref this.playerMode, value);
+    }
+    public SyncMode SyncMode
+    {
+        get => this.syncMode;
+        internal set => SetProperty(ref this.syncMode, value);
+    }
+
+    public bool HasActiveShow => string.IsNullOrEmpty(ActiveShow.Filepath) == false;
+    public IShowPlayerEvent ScheduledShow => this.scheduledShow;
+    public IShowPlayerEvent OnDemandShow => this.onDemandShow;
+    public ReadOnlyObservableCollection<IShowPlayerEvent> UpcomingShows { get; }
+    public IPlaybackQueue PlayingQueue => this.playingQueue;
+    public IPlaybackQueue UpcomingQueue => this.upcomingQueue;
+    /// <summary>
+    /// Prepend(-1) makes an empty selection yield -1 instead of throwing from Max. For example,
+    /// with cues selected at list indexes 2 and 5, the result is 5.
+    /// </summary>
+    public int LastSelectedCueIndex =>
+        this.SelectedCues.Select(c => this.CueList.IndexOf(c)).Prepend(-1).Max();
+
+    private void SequencePlayer_StatusUpdated(object? sender, SequencePlayerStatusUpdatedEventArgs e)
+    {
+        // Player events can arrive on another thread. Every bound property and collection is
+        // therefore updated inside the UI dispatcher action.
         UIDispatcher.QueueAction(() =>
         {
             this.VolumeLevel = e.VolumePercentage;
@@ -89,160 +126,121 @@ internal sealed partial class ShowPlayerStatus : ObservableObject, IShowPlayerSt
             this.DimmingLevel = e.DimmingPercentage;
             this.IsLooping = e.IsLooping;
             this.PlaybackState = e.PlaybackState;
-            // Pausing counts as paused, so the UI shows the pause as soon as it is requested.
-            this.IsPaused = (e.PlaybackState == PlaybackState.Paused || e.PlaybackState == PlaybackState.Pausing);
-            this.IsStopped = (e.PlaybackState == PlaybackState.Stopped);
+            // Pausing counts as paused, so the UI reflects the state as soon as the transition
+            // starts.
+            this.IsPaused = e.PlaybackState is PlaybackState.Paused or PlaybackState.Pausing;
+            this.IsStopped = e.PlaybackState is PlaybackState.Stopped;
             this.PendingStopOption = e.PendingStopOption;
-            this.OnDemandShowActive = e.ActiveShow != null && e.ActiveShow.Monitoring.ScheduleType == ScheduleType.OnDemand;
+            // This is false when no show is active, because a null ActiveShow compares unequal to
+            // OnDemand.
+            this.OnDemandShowActive = e.ActiveShow?.Monitoring.ScheduleType == ScheduleType.OnDemand;
+            // Each of the two show events is one instance, synced in place, so listeners stay bound.
+            this.scheduledShow.SyncShowEvent(this.OnDemandShowActive ? null : e.ActiveShow);
+            this.onDemandShow.SyncShowEvent(this.OnDemandShowActive ? e.ActiveShow : null);
+            this.playingQueue.SyncPlaybackQueue(e.NowPlaying, this.sequenceMetaProvider);
+            this.upcomingQueue.SyncPlaybackQueue(e.QueuedToPlay, this.sequenceMetaProvider);
 
-            _playingQueue.UpdateFrom(e.NowPlaying, _metaProvider);
-            _upcomingQueue.UpdateFrom(e.QueuedToPlay, _metaProvider);
+            IsPlayingVideoMedia = this.playingQueue.Items.Any(item => item.MediaFilepath.IsVideoFile());
 
-            // Reflects only what is playing now; HasVideoMedia below describes the whole active
-            // show.
-            this.IsPlayingVideoMedia = this._playingQueue.Items.Any(item => FileUtils.IsVideoFile(item.MediaFilepath));
-
-
-            if (this.ActiveShow.Filepath != e.ActiveShow?.Filepath)
+            // A different file path means a different show, so a new event object replaces the old
+            // one. Otherwise the existing instance is synced in place, which keeps bindings
+            // attached to the same ActiveShow object.
+            if (ActiveShow.Filepath != e.ActiveShow?.Filepath)
             {
-                //new show active - need to refresh all this, including mediatype used
-                this.ActiveShow = e.ActiveShow != null ? new ShowPlayerEvent(e.ActiveShow) : new ShowPlayerEvent();
-                // The flag stays set across updates until the show reports IsInitialized, so a
-                // later update with the same show still picks up HasVideoMedia.
-                _refreshActiveShowInfo = true;
+                ActiveShow = e.ActiveShow != null ? new ShowPlayerEvent(e.ActiveShow) : new ShowPlayerEvent();
+
+                // The video-media flag is read only after the new show reports IsInitialized, so
+                // it stays pending across status updates until then. If the active show becomes
+                // null, it is cleared to false at once.
+                this.checkForVideoMedia = true;//we will wait to check video media until show is initialized
             }
-            else
+            else if (ActiveShow is ShowPlayerEvent activeEvent)
             {
-                //already playing this show, still refresh live active items
-                ((ShowPlayerEvent)this.ActiveShow).Update_v12(e.ActiveShow);
+                activeEvent.SyncShowEvent(e.ActiveShow);
             }
 
-            if (_refreshActiveShowInfo)
+            if (this.checkForVideoMedia)
             {
-                if (e.ActiveShow == null)
+                if (e.ActiveShow is null)
                 {
-                    this.HasVideoMedia = false;
-                    this._refreshActiveShowInfo = false;
+                    HasVideoMedia = false;
+                    this.checkForVideoMedia = false;
                 }
-                else
+                else if (e.ActiveShow.IsInitialized)
                 {
-                    if (e.ActiveShow.IsInitialized == true)
-                    {
-                        this.HasVideoMedia = e.ActiveShow.HasVideoMedia;
-                        this._refreshActiveShowInfo = false;
-                    }
+                    HasVideoMedia = e.ActiveShow.HasVideoMedia;
+                    this.checkForVideoMedia = false;
                 }
             }
-
-        }, UIDispatcherPriority.Low);
+        }, UIDispatcherPriority.Render);
     }
 
-    private void OnSundayCheck(object? sender, System.Timers.ElapsedEventArgs e)
+    private void DateChangeTimerOnElapsed(object? sender, ElapsedEventArgs e)
     {
-        DateTime now = DateTime.Now;
-        // Compares only the day of the month; going from day 31 to day 1 still differs and
-        // triggers a refresh.
-        if (_lastDayPulled != now.Day)
+        var now = DateTime.Now;
+        // The timer fires every 10 minutes, so a change in day of month is noticed within that
+        // interval after midnight. Comparing only the day is enough because consecutive ticks are
+        // never a month apart.
+        if (this.lastUpdateDayOfMonth != now.Day)
         {
-            RefreshUpcomingShows();
+            //every morning update from show scheduler.
+            UpdateUpcomingShows();
         }
     }
 
-    private void OnScheduleUpdated(object? sender, ScheduleChangedEventArgs e)
+    private void ShowScheduler_ScheduleChanged(object? sender, ScheduleChangedEventArgs e)
     {
-        RefreshUpcomingShows();
+        UpdateUpcomingShows();
     }
 
-    private void OnShowEnded(object? sender, ShowEventArgs e)
+    private void SequencePlayer_ShowEnded(object? sender, ShowEventArgs e)
     {
-        RefreshUpcomingShows();
+        UpdateUpcomingShows();
     }
 
-
-    private void RefreshUpcomingShows()
+    private void UpdateUpcomingShows()
     {
+        logger.LogDebug($"{nameof(ShowPlayerStatus)}.{nameof(UpdateUpcomingShows)}");
         UIDispatcher.QueueAction(() =>
         {
-            // Makes the clear-and-refill one step for anything else that locks _syncHandle.
-            lock (_syncHandle)
+            // The refresh touches both the upcoming-shows collection and lastUpdateDayOfMonth, and
+            // it can be queued from the timer, a schedule change or a show end.
+            lock (this.upcomingShowsLock)
             {
-                DateTime today = DateTime.Now;
-                // The window is 7 days from the current time, so a refresh on Monday at 18:00
-                // covers up to the next Monday at 18:00.
-                DateTime nextWeek = today.AddDays(7);
+                var now = DateTime.Now;
+                // The window covers the next seven days from the current moment.
+                var monthBeyond = now.AddDays(7);
+                var shows = this.showScheduler.GetUpcomingShows(now, monthBeyond).ToArray();
+                logger.LogDebug("ShowPlayerStatus.UpdateUpcomingShows in UIDispatcher\n{shows}"
+                    , string.Join("\n", shows.Select(s=>s.Name)));
+                // The collection is rebuilt from scratch, so listeners see a reset followed by one
+                // add per show.
+                this.upcomingShows.Clear();
 
-                var shows = _scheduler.GetUpcomingShows(today, nextWeek).ToArray();
-
-                // Rebuilt from scratch, so observers get a reset and then one add per show.
-                _upcomingShowsBacking.Clear();
-                foreach (var show in shows)
+                foreach (var plannedEvent in shows)
                 {
-                    ShowPlayerEvent evt = new();
-                    evt.Load(show);
-                    _upcomingShowsBacking.Add(evt);
+                    var item = new ShowPlayerEvent();
+                    item.SyncShowEvent(plannedEvent);
+                    this.upcomingShows.Add(item);
                 }
 
-                // Records the day so the timer skips refreshes until the date changes.
-                _lastDayPulled = today.Day;
+                // The day is recorded only after a completed refresh, so the timer does nothing
+                // more until the date changes.
+                this.lastUpdateDayOfMonth = now.Day;
             }
-        }, UIDispatcherPriority.Low);
+        }, UIDispatcherPriority.Render);
     }
 
     public void Dispose()
     {
-        // Detach the handlers first so the timer, scheduler and player stop calling into this
-        // instance before the timer is disposed.
-        _sundayCheckTimer.Elapsed -= OnSundayCheck;
-        _scheduler.ScheduleChanged -= OnScheduleUpdated;
-        _player.StatusUpdated -= OnPlayerStatusUpdated;
-        _player.ShowEnded -= OnShowEnded;
+        // Unsubscribing drops the references the scheduler and player hold to this instance, and
+        // it stops queued refreshes from being triggered after disposal.
+        this.dateChangeTimer.Elapsed -= this.DateChangeTimerOnElapsed;
+        this.showScheduler.ScheduleChanged -= this.ShowScheduler_ScheduleChanged;
+        this.sequencePlayer.StatusUpdated -= this.SequencePlayer_StatusUpdated;
+        this.sequencePlayer.ShowEnded -= this.SequencePlayer_ShowEnded;
 
-        _sundayCheckTimer.Stop();
-        _sundayCheckTimer.Dispose();
+        this.dateChangeTimer.Stop();
+        this.dateChangeTimer.Dispose();
     }
-
-    #region Player status properties
-
-    [ObservableProperty]
-    private PlayerMode playerMode;
-
-    [ObservableProperty]
-    private PlaybackState playbackState;
-
-    [ObservableProperty]
-    private bool isPaused;
-
-    [ObservableProperty]
-    private bool isStopped = true;
-
-    [ObservableProperty]
-    private bool isLooping;
-
-    [ObservableProperty]
-    private bool isPlayingVideoMedia;
-
-    [ObservableProperty]
-    private bool isMuted;
-
-    [ObservableProperty]
-    private int volumeLevel;
-
-    [ObservableProperty]
-    private int dimmingLevel;
-
-    [ObservableProperty]
-    private StopOption? pendingStopOption;
-
-    [ObservableProperty]
-    private bool onDemandShowActive;
-
-    [ObservableProperty]
-    private IShowPlayerEvent activeShow;
-
-
-    [ObservableProperty]
-    private bool hasVideoMedia;
-
-
-    #endregion
 }
