@@ -9,7 +9,6 @@ using ZenriVel.DotNetShared.Shows;
 using ZenriVel.Tray.Sequences;
 using CommunityToolkit.Mvvm.ComponentModel;
 using PlaybackQueue;
-using ShowPlayer2;
 
 namespace ShowPlayer
 {

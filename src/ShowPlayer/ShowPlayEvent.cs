@@ -4,7 +4,7 @@ using ZenriVel.PlayerLib;
 using ZenriVel.Tray.ShowControl;
 using System;
 
-namespace ShowPlayer2
+namespace ShowPlayer
 {
     internal sealed partial class ShowPlayEvent : ObservableObject, IShowPlayerEvent
     {
