@@ -79,10 +79,10 @@ public sealed class ScheduledShowOverridesRepository : IScheduleShowOverrideRepo
    public event EventHandler<ScheduledShowOverrideChangedEventArgs>? Removed;
 
    /// <inheritdoc />
-   public void Remove(IEnumerable<Guid> sequenceIds)
+   public void Remove(IEnumerable<Guid> overrideIds)
    {
       var applied = new List<ScheduledShowOverride>();
-      foreach (var id in sequenceIds)
+      foreach (var id in overrideIds)
       {
          // Ids with no match are skipped, so duplicate or unknown ids raise no error and are not
          // reported.
@@ -153,21 +153,21 @@ public sealed class ScheduledShowOverridesRepository : IScheduleShowOverrideRepo
       }
    }
 
-   private static ScheduledShowOverride Convert(ScheduleShowOverrideRecord c)
+   private static ScheduledShowOverride Convert(ScheduleShowOverrideRecord record)
    {
       // Stored paths are relative to the sequences folder and resolved to full paths on the way
       // out.
-      return new ScheduledShowOverride(c.Id, c.Name, c.Type, c.Sequences.Select(s => new OverrideSequence(s.Id, s.Name, LORPath.Instance.ResolveFilePath(s.Filepath, PathIds.Sequences), s.LightsOffAtEnd, s.RunTimes, s.RepeatTimes, s.MarkIn, s.MarkOut)));
+      return new ScheduledShowOverride(record.Id, record.Name, record.Type, record.Sequences.Select(s => new OverrideSequence(s.Id, s.Name, LORPath.Instance.ResolveFilePath(s.Filepath, PathIds.Sequences), s.LightsOffAtEnd, s.RunTimes, s.RepeatTimes, s.MarkIn, s.MarkOut)));
    }
 
-   private static ScheduleShowOverrideRecord Convert(ScheduledShowOverride c)
+   private static ScheduleShowOverrideRecord Convert(ScheduledShowOverride showOverride)
    {
       return new ScheduleShowOverrideRecord
       {
-         Id = c.Id,
-         Name = c.Name,
-         Type = c.Type,
-         Sequences = c.Sequences.Select(s => new OverrideSequenceRecord
+         Id = showOverride.Id,
+         Name = showOverride.Name,
+         Type = showOverride.Type,
+         Sequences = showOverride.Sequences.Select(s => new OverrideSequenceRecord
          {
             Id = s.Id,
             Name = s.Name,
