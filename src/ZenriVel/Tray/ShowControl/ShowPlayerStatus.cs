@@ -209,8 +209,8 @@ internal sealed partial class ShowPlayerStatus : ObservableObject, IShowPlayerSt
             {
                 var now = DateTime.Now;
                 // The window covers the next seven days from the current moment.
-                var monthBeyond = now.AddDays(7);
-                var shows = this.showScheduler.GetUpcomingShows(now, monthBeyond).ToArray();
+                var weekAhead = now.AddDays(7);
+                var shows = this.showScheduler.GetUpcomingShows(now, weekAhead).ToArray();
                 logger.LogDebug("ShowPlayerStatus.UpdateUpcomingShows in UIDispatcher\n{shows}"
                     , string.Join("\n", shows.Select(s=>s.Name)));
                 // The collection is rebuilt from scratch, so listeners see a reset followed by one
