@@ -16,7 +16,7 @@ internal sealed partial class ShowPlayerStatus : ObservableObject, IShowPlayerSt
     private readonly IShowScheduler _scheduler;
     private readonly IPlayer _player;
     private readonly ISequenceMetaProvider _metaProvider;
-    private readonly System.Timers.Timer _sundayCheckTimer;
+    private readonly System.Timers.Timer _dayCheckTimer;
     private readonly object _syncHandle;
     private bool _refreshActiveShowInfo = false;
 
@@ -42,13 +42,13 @@ internal sealed partial class ShowPlayerStatus : ObservableObject, IShowPlayerSt
         this._upcomingShows = new ReadOnlyObservableCollection<IShowPlayerEvent>(this._upcomingShowsBacking);
 
         // Polls every 10 minutes, so a day change is picked up within 10 minutes after midnight.
-        _sundayCheckTimer = new System.Timers.Timer()
+        _dayCheckTimer = new System.Timers.Timer()
         {
             Enabled = true,
             Interval = 1000 * 60 * 10,  //10 minutes
             AutoReset = true,
         };
-        _sundayCheckTimer.Elapsed += OnSundayCheck;
+        _dayCheckTimer.Elapsed += OnDayCheck;
 
         _scheduler.ScheduleChanged += OnScheduleUpdated;
         _player.StatusUpdated += OnPlayerStatusUpdated;
@@ -137,7 +137,7 @@ internal sealed partial class ShowPlayerStatus : ObservableObject, IShowPlayerSt
         }, UIDispatcherPriority.Low);
     }
 
-    private void OnSundayCheck(object? sender, System.Timers.ElapsedEventArgs e)
+    private void OnDayCheck(object? sender, System.Timers.ElapsedEventArgs e)
     {
         DateTime now = DateTime.Now;
         // Compares only the day of the month; going from day 31 to day 1 still differs and
@@ -192,13 +192,13 @@ internal sealed partial class ShowPlayerStatus : ObservableObject, IShowPlayerSt
     {
         // Detach the handlers first so the timer, scheduler and player stop calling into this
         // instance before the timer is disposed.
-        _sundayCheckTimer.Elapsed -= OnSundayCheck;
+        _dayCheckTimer.Elapsed -= OnDayCheck;
         _scheduler.ScheduleChanged -= OnScheduleUpdated;
         _player.StatusUpdated -= OnPlayerStatusUpdated;
         _player.ShowEnded -= OnShowEnded;
 
-        _sundayCheckTimer.Stop();
-        _sundayCheckTimer.Dispose();
+        _dayCheckTimer.Stop();
+        _dayCheckTimer.Dispose();
     }
 
     #region Player status properties
