@@ -41,17 +41,12 @@ internal sealed partial class PlaybackItem : ObservableObject, IPlaybackItem
 
   public void Sync( IPlayerItem playInfo, DateTime now )
     {
-    var d = playInfo.PlaybackDuration;
-    var p = playInfo.PlaybackPosition;
-
+    Name = playInfo.Name;
     // A start time of DateTime.MinValue marks an item not yet started, and the current time is
     // shown instead. It is tested before ToLocalTime, which moves MinValue east of UTC.
-    var s = playInfo.UtcStartTime != DateTime.MinValue ? playInfo.UtcStartTime.ToLocalTime() : now;
-
-    Name = playInfo.Name;
-    StartTime = s;
-    Duration = d;
-    PlayedDuration = p;
+    StartTime = playInfo.UtcStartTime != DateTime.MinValue ? playInfo.UtcStartTime.ToLocalTime() : now;
+    Duration = playInfo.PlaybackDuration;
+    PlayedDuration = playInfo.PlaybackPosition;
 
     // Derived from the two values just set, e.g. a 3:00 duration with 1:15 played leaves 1:45; it
     // is not clamped, so a position past the end gives a negative remainder.
