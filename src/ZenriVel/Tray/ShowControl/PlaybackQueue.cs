@@ -30,7 +30,7 @@ namespace ZenriVel.Tray.ShowControl {
 
             // remove items that are no longer in the newQueue
             for (int itemIndex = 0; itemIndex < items.Count; itemIndex++) {
-                PlaybackItem item = (PlaybackItem)items[itemIndex];
+                IPlaybackItem item = items[itemIndex];
                 // The result is used only as a presence test; currentIndex is reset before the
                 // ordering pass.
                 currentIndex = newQueue.IndexOf(playInfo => item.Id == playInfo.Id);
