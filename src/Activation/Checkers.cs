@@ -115,7 +115,7 @@ namespace ShowContent
                 errorsReported.AppendLine("  Sequence Used: " + sequence.Filepath);
                 errorsReported.AppendLine("  Playlist Type: " + playlistType);
                 errorsReported.AppendLine("  Errors: " + sequence.Meta.ReadErrors);
-                VResult result = new(ResultSeverity.Error, 24)
+                VResult result = new(ResultSeverity.Error, Verifier.MSG_NUM_CANNOT_LOAD_SEQUENCE)
                 {
                     Summary = "Sequence read error!",
                     Details = errorsReported.ToString()
@@ -144,7 +144,7 @@ namespace ShowContent
                         errorsReported.AppendLine("  Sequence Used: " + sequence.Filepath);
                         errorsReported.AppendLine("  Media File: " + sequence.Meta.MediaFilepath);
                         errorsReported.AppendLine("  Playlist Type: " + playlistType);
-                        VResult result = new(ResultSeverity.Error, 26)
+                        VResult result = new(ResultSeverity.Error, Verifier.MSG_NUM_NO_MEDIA_FILE)
                         {
                             Summary = "Media file missing!",
                             Details = errorsReported.ToString()
@@ -163,7 +163,7 @@ namespace ShowContent
                 StringBuilder errorsReported = new();
                 errorsReported.AppendLine("  Sequence Used: " + sequence.Filepath);
                 errorsReported.AppendLine("  Playlist Type: " + playlistType);
-                VResult result = new(ResultSeverity.Warning, 33)
+                VResult result = new(ResultSeverity.Warning, Verifier.MSG_NUM_MUSICAL_SEQ_IN_NONAUDIO_SECTION)
                 {
                     Summary = "Sequence not animation.",
                     Details = errorsReported.ToString()
@@ -195,7 +195,7 @@ namespace OldMcp
                 NetworkPrefLOR? info = NetworkPreferences.Instance.GetLorNetworkInfo(np);
                 if (info != null && info.IsDefined && info.OldMCP)
                 {
-                    VResult result = new(ResultSeverity.Warning, 44)
+                    VResult result = new(ResultSeverity.Warning, Verifier.MSG_NUM_OLD_MCP_ENABLED)
                     {
                         Summary = "MCP is set to old version.",
                         Details = info.Name
@@ -225,7 +225,7 @@ namespace PostInstall
             // error is reported.
             if (!ZenriVel.DotNetShared.PostInstall.VerifyRegistryUpToDate(true))
             {
-                VResult result = new(ResultSeverity.Error, 3)
+                VResult result = new(ResultSeverity.Error, Verifier.MSG_NUM_LOR_NOT_INSTALLED)
                 {
                     Summary = "Registry may be out of date - run Setup.exe again to update?"
                 };
@@ -282,7 +282,7 @@ namespace SequenceFile
             {
                 StringBuilder errorsReported = new();
                 errorsReported.AppendLine("Specified sequence does not exist: " + GetSequence().Filepath);
-                VResult result = new(ResultSeverity.Error, 23)
+                VResult result = new(ResultSeverity.Error, Verifier.MSG_NUM_NO_SEQUENCE_FILE)
                 {
                     Summary = "Sequence not found.",
                     Details = errorsReported.ToString()
@@ -300,7 +300,7 @@ namespace SequenceFile
                 StringBuilder errorsReported = new();
                 errorsReported.AppendLine("Playback error for sequence: " + GetSequence().Filepath);
                 errorsReported.AppendLine("Error: " + preCheck.AllErrors);
-                VResult result = new(ResultSeverity.Error, 55)
+                VResult result = new(ResultSeverity.Error, Verifier.MSG_PLAYBACK_CHECK_ERROR)
                 {
                     Summary = "Playback pre-check error.",
                     Details = errorsReported.ToString()
@@ -316,7 +316,7 @@ namespace SequenceFile
                 StringBuilder errorsReported = new();
                 errorsReported.AppendLine("Sequence requires regeneration for playback: " + GetSequence().Filepath);
                 errorsReported.AppendLine("Reason: " + preCheck.CreateReason);
-                VResult result = new(ResultSeverity.Warning, 57)
+                VResult result = new(ResultSeverity.Warning, Verifier.MSG_PLAYBACK_FILE_REFRESH)
                 {
                     Summary = "Order change regeneration required.",
                     Details = errorsReported.ToString()
@@ -330,7 +330,7 @@ namespace SequenceFile
                 StringBuilder errorsReported = new();
                 errorsReported.AppendLine("Playback warning for sequence: " + GetSequence().Filepath);
                 errorsReported.AppendLine("Warning: " + preCheck.AllWarnings);
-                VResult result = new(ResultSeverity.Warning, 56)
+                VResult result = new(ResultSeverity.Warning, Verifier.MSG_PLAYBACK_CHECK_WARNING)
                 {
                     Summary = "Playback pre-check warning.",
                     Details = errorsReported.ToString()
