@@ -213,19 +213,19 @@ namespace ZenriVel.Tray.Shows
             return Sequences.Count.GetHashCode();
         }
 
-        private void OnSequenceCollectionChanged(object? sender, NotifyCollectionChangedEventArgs c)
+        private void OnSequenceCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
             // Reset comes from Clear, which leaves nothing to look up. Remove and Move need no
             // lookup because the remaining items keep their meta.
-            if (c.Action == NotifyCollectionChangedAction.Reset)
+            if (e.Action == NotifyCollectionChangedAction.Reset)
             {
                 UpdateMetaInformation(Sequences);
             }
-            else if (c.Action == NotifyCollectionChangedAction.Add || c.Action == NotifyCollectionChangedAction.Replace)
+            else if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
             {
-                if (c.NewItems != null)
+                if (e.NewItems != null)
                 {
-                    UpdateMetaInformation(c.NewItems.OfType<Sequence>());
+                    UpdateMetaInformation(e.NewItems.OfType<Sequence>());
                 }
             }
 
@@ -234,9 +234,9 @@ namespace ZenriVel.Tray.Shows
             UpdateSequenceTiming();
         }
 
-        private void UpdateMetaInformation(IEnumerable<Sequence> c)
+        private void UpdateMetaInformation(IEnumerable<Sequence> sequences)
         {
-            foreach (Sequence sequence in c)
+            foreach (Sequence sequence in sequences)
             {
                 sequence.Meta = _sequenceMetaProvider.GetSequenceMeta(sequence.Filepath);
                 // Meta values arrive later on the UI dispatcher (and again when the file changes),
