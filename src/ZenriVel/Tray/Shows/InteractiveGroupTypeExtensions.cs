@@ -14,14 +14,12 @@ namespace ZenriVel.Tray.Shows
 		{
 			// Matching is exact and case-sensitive; null, "Jukebox", "soundboard" or any unknown
 			// text all yield Jukebox.
-			InteractiveGroupType type = typeName switch
+			return typeName switch
 			{
 				"Soundboard" => InteractiveGroupType.Soundboard,
 				"Magic Toy" => InteractiveGroupType.MagicToy,
 				_ => InteractiveGroupType.Jukebox
 			};
-
-			return type;
 		}
 
 		/// <summary>
@@ -33,14 +31,12 @@ namespace ZenriVel.Tray.Shows
 		{
 			// Names round-trip with ToInteractiveGroupType; note "Magic Toy" carries a space that
 			// the enum member lacks.
-			string typeName = type switch
+			return type switch
 			{
 				InteractiveGroupType.Soundboard => "Soundboard",
 				InteractiveGroupType.MagicToy => "Magic Toy",
 				_ => "Jukebox"
 			};
-
-			return typeName;
 		}
 
 		/// <summary>
@@ -52,14 +48,12 @@ namespace ZenriVel.Tray.Shows
 		{
 			// Only MagicToy maps to Animation; Soundboard, Jukebox and any other value play
 			// musical playlists.
-			PlaylistType pType = type switch
+			return type switch
 			{
 				InteractiveGroupType.Soundboard => PlaylistType.Musical,
 				InteractiveGroupType.MagicToy => PlaylistType.Animation,
 				_ => PlaylistType.Musical
 			};
-
-			return pType;
 		}
 	}
 }
