@@ -7,25 +7,25 @@ namespace ZenriVel.Tray.MobileComm
     public class ResponseMessage
     {
 
-        private readonly string CategoryN;
-        private readonly string CommandN;
-        private readonly ResponseItem ContentN;
+        private readonly string _category;
+        private readonly string _command;
+        private readonly ResponseItem _response;
 
         /// <summary>
         /// Category and command are stored exactly as given; neither is checked for null or empty.
         /// </summary>
         public ResponseMessage(string category, string command)
         {
-            ContentN = new();
-            CategoryN = category;
-            CommandN = command;
+            _response = new();
+            _category = category;
+            _command = command;
         }
 
-        public string Category => CategoryN;
+        public string Category => _category;
 
-        public string Command => CommandN;
+        public string Command => _command;
 
-        public ResponseItem Response => ContentN;
+        public ResponseItem Response => _response;
 
     }
 }
