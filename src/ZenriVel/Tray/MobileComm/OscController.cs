@@ -142,12 +142,12 @@ namespace ZenriVel.Tray.MobileComm
                 {
                     // The first argument is a zero-based index into the current cue list;
                     // out-of-range values are dropped silently.
-                    int val = Convert.ToInt32(message[0]);
-                    if (val >= 0 && val < _bootstrap.ShowPlayerController.Status.CueList.Count)
+                    int cueIndex = Convert.ToInt32(message[0]);
+                    if (cueIndex >= 0 && cueIndex < _bootstrap.ShowPlayerController.Status.CueList.Count)
                     {
                         // The cue is resolved now, on the listener thread, so the queued action
                         // plays the cue that was at that index when the message arrived.
-                        CueListItem cue = _bootstrap.ShowPlayerController.Status.CueList[val];
+                        CueListItem cue = _bootstrap.ShowPlayerController.Status.CueList[cueIndex];
 
                         UIDispatcher.QueueAction(() =>
                         {
@@ -176,8 +176,8 @@ namespace ZenriVel.Tray.MobileComm
                 {
                     // Expects a fraction from 0 to 1, scaled to a percentage: 0.5 becomes 50,
                     // 0.999 rounds to 100, and 1.2 becomes 120 and is dropped.
-                    float val = Convert.ToSingle(message[0]);
-                    int value = Convert.ToInt32(val * 100.0f);
+                    float fraction = Convert.ToSingle(message[0]);
+                    int value = Convert.ToInt32(fraction * 100.0f);
 
                     if(value >= 0 && value <= 100)
                     {
@@ -202,8 +202,8 @@ namespace ZenriVel.Tray.MobileComm
                 {
                     // Same scaling as volume: 0.25 becomes 25; anything that lands outside 0 to
                     // 100 is ignored.
-                    float val = Convert.ToSingle(message[0]);
-                    int value = Convert.ToInt32(val * 100.0f);
+                    float fraction = Convert.ToSingle(message[0]);
+                    int value = Convert.ToInt32(fraction * 100.0f);
 
                     if (value >= 0 && value <= 100)
                     {
