@@ -121,7 +121,7 @@ public sealed class MobileCloudController : IAsyncDisposable
         {
             logging.AddDebug();
         }).Build();
-        _connection.Closed += OnConnectionChanged;
+        _connection.Closed += OnConnectionClosed;
         _subscription = _connection.On<string, string, string>("ConnectResponse", OnConnectResponse);
         var paired = await PairToCloudAsync();
         if (!paired)
@@ -294,7 +294,7 @@ public sealed class MobileCloudController : IAsyncDisposable
     }
 #endregion
 
-#region reiases
+#region Raises
     private async Task SetCloudStatusAsync(CloudStatus newStatus)
     {
         await UIDispatcher.QueueActionAsync(() => CloudStatus = newStatus, UIDispatcherPriority.Normal);
@@ -304,7 +304,7 @@ public sealed class MobileCloudController : IAsyncDisposable
     /// Closed handler: a connection still held while access is allowed means an unexpected drop, so
     /// the watcher retries; otherwise the connection is torn down and marked Disabled.
     /// </summary>
-    private async Task OnConnectionChanged(Exception? error)
+    private async Task OnConnectionClosed(Exception? error)
     {
         _logger?.LogInformation("Cloud connection terminated");
         if (BootstrapController.TraySettings.Settings.AllowMobileAccess && _connection != null)
@@ -431,7 +431,7 @@ public sealed class MobileCloudController : IAsyncDisposable
         {
             // Detached before disposing, since the Closed handler would otherwise try to dispose
             // the same connection again.
-            _connection.Closed -= OnConnectionChanged;
+            _connection.Closed -= OnConnectionClosed;
             await _connection.DisposeAsync();
             _connection = null; //we do this last as there is an async method above that can cause an error in this instance otherwise
             await Task.Delay(100);

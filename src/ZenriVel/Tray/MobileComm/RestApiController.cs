@@ -43,7 +43,7 @@ public sealed class RestApiController : IAsyncDisposable
         this.bootstrapController = bootstrapController;
         this.playerEvents = playerEvents;
 
-        bootstrapController.TraySettings.Settings.RestApiSettingsChanged += Settings_WebApiSettingsChanged;
+        bootstrapController.TraySettings.Settings.RestApiSettingsChanged += Settings_RestApiSettingsChanged;
 
         if (bootstrapController.TraySettings.Settings.RestApiEnabled)
         {
@@ -51,7 +51,7 @@ public sealed class RestApiController : IAsyncDisposable
         }
     }
 
-    private async void Settings_WebApiSettingsChanged(object? sender, EventArgs e)
+    private async void Settings_RestApiSettingsChanged(object? sender, EventArgs e)
     {
         await StopAsync();
 
@@ -303,7 +303,7 @@ public sealed class RestApiController : IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
-        bootstrapController.TraySettings.Settings.RestApiSettingsChanged -= Settings_WebApiSettingsChanged;
+        bootstrapController.TraySettings.Settings.RestApiSettingsChanged -= Settings_RestApiSettingsChanged;
 
         if (restApi is not null)
         {
