@@ -80,11 +80,3 @@ namespace ZenriVel.DotNetShared.NameIdCollection
         public string Name { get; }
     }
 }
-
-namespace ZenriVel.DotNetShared.SRP
-{
-    /// <summary>Named by the cloud controller's alias; the tray's own ResponseMessage is the one used.</summary>
-    public class ResponseMessage
-    {
-    }
-}

@@ -5,14 +5,12 @@ using System.Text;
 using System.Text.Json;
 using System.Timers;
 using ZenriVel.DotNetShared.Online;
-using ZenriVel.DotNetShared.SRP;
 using ZenriVel.Tray.Networks;
 using ZenriVel.Tray.ShowControl;
 using ZenriVel.Tray.TestConsole;
 using ZenriVel.UI.Threading;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
-using ResponseMessage = ZenriVel.DotNetShared.SRP.ResponseMessage;
 
 namespace ZenriVel.Tray.MobileComm;
 
