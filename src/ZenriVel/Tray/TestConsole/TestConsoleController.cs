@@ -25,7 +25,7 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
     private readonly Timer m_chaseTimer;
     private readonly ILogger m_logger;
     private readonly IBootstrapController m_bootstrapController;
-    private int m_lastPropTested;
+    private int m_lastColorIndex;
     private int m_maxChaseChannels;
     public event PropertyChangedEventHandler? PropertyChanged;
     private readonly ObservableCollection<PreviewClass> m_previewList;
@@ -262,7 +262,7 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
 
         // Remembered so that a later intensity change can rerun the same test through
         // RunCurrentTest; Off and a stop are remembered as Off, which reruns nothing.
-        m_lastPropTested = test?.ColorIndex ?? Constants.ColorIndexOff;
+        m_lastColorIndex = test?.ColorIndex ?? Constants.ColorIndexOff;
 
         //not a valid prop to test, done
         if (m_propClass == null || test is null || test.ColorIndex == Constants.ColorIndexOff) return;
@@ -275,7 +275,7 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
         else if(test.ColorIndex == Constants.ColorIndexSpecialCycle)
         {
             // run the cycle
-            m_lastPropTested = 0; // this will cause it to roll over to the next color on start.
+            m_lastColorIndex = 0; // this will cause it to roll over to the next color on start.
             m_maxChaseChannels = m_propClass.ChannelsPerNode;
             // A prop with no channels per node would make the chase modulo divide by zero, so the
             // timer is only started when there is at least one channel.
@@ -456,13 +456,13 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
     {
         // Off and cycle are skipped here. Off leaves nothing lit, and the cycle picks up the new
         // intensity on its next chase tick because SetCircuitColor reads the current intensity.
-        if (m_lastPropTested == Constants.ColorIndexCustom)
+        if (m_lastColorIndex == Constants.ColorIndexCustom)
         {
             SetPropColor();
         }
-        else if(m_lastPropTested >= 0)
+        else if(m_lastColorIndex >= 0)
         {
-            SetCircuitColor(m_lastPropTested);
+            SetCircuitColor(m_lastColorIndex);
         }
     }
 
@@ -582,12 +582,12 @@ public sealed class TestConsoleController : ITestConsoleController, INotifyPrope
         // Steps one channel per tick and wraps at the node's channel count. With 3 channels per
         // node and the last tested channel 2, the next is (2+1) % 3 = 0, so the cycle runs 0, 1,
         // 2, 0, and so on every 750 ms.
-        var curChannel = (m_lastPropTested + 1) % maxChannels;
+        var curChannel = (m_lastColorIndex + 1) % maxChannels;
 
         Outputs.Instance.LightsOff();
         SetCircuitColor(curChannel);
 
-        m_lastPropTested = curChannel;
+        m_lastColorIndex = curChannel;
     }
 
     private void Previews_CollectionUpdated(object? sender, EventArgs e)
