@@ -86,14 +86,14 @@ public class TestChannelItem : INotifyPropertyChanged
 
   #endregion Properties
 
-  #region INofityPropertyChanged imp
+  #region INotifyPropertyChanged imp
 
   /// <summary>
   /// Event fired when a property value changed.
   /// </summary>
   public event PropertyChangedEventHandler? PropertyChanged;
 
-  #endregion INofityPropertyChanged imp
+  #endregion INotifyPropertyChanged imp
 
   /// <summary>
   /// Change the Name part to something else.
