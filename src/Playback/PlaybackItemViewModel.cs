@@ -39,7 +39,7 @@ internal sealed partial class PlaybackItemViewModel : ObservableObject, IPlaybac
     [ObservableProperty]
     private string _ErrorText;
     [ObservableProperty]
-    private SeqeunceMeta _Meta;
+    private SequenceMeta _Meta;
     [ObservableProperty]
     private bool _IsInitialized;
     [ObservableProperty]
@@ -48,7 +48,7 @@ internal sealed partial class PlaybackItemViewModel : ObservableObject, IPlaybac
     /// <summary>
     /// Id is taken once here; later ApplyPlayItemInfo calls never change it.
     /// </summary>
-    public PlaybackItemViewModel(IPlayItemInfo info, SeqeunceMeta meta, DateTime fallbackStart)
+    public PlaybackItemViewModel(IPlayItemInfo info, SequenceMeta meta, DateTime fallbackStart)
     {
         _Filepath = string.Empty;
         _Name = string.Empty;

@@ -67,7 +67,7 @@ namespace PlaybackQueue
                 if (sourceIndex == -1)
                 {
                     // With no file path, the item gets empty meta and the provider is not asked.
-                    SeqeunceMeta meta = new SeqeunceMeta(string.Empty);
+                    SequenceMeta meta = new SequenceMeta(string.Empty);
                     if (!string.IsNullOrEmpty(newPlayInfo.Filepath))
                     {
                         meta = metaProvider.GetSequenceMeta(newPlayInfo.Filepath);

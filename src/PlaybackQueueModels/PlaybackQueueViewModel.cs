@@ -59,7 +59,7 @@ internal sealed partial class PlaybackQueueViewModel : ObservableObject, IPlayba
 			if (currentPresentItemIndex == -1)
 			{
 				//not here yet, so add it at its position in the new list, or at the end if the list is shorter
-				SeqeunceMeta meta = null;
+				SequenceMeta meta = null;
 
 				// Items without a file path get null meta.
 				if (string.IsNullOrEmpty(item.Filepath) == false)

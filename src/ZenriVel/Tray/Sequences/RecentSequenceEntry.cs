@@ -6,9 +6,9 @@ public class RecentSequenceEntry
     private readonly string _ShortName;
     private readonly string _FolderName;
     private readonly DateTime _LastModifiedLocalTime;
-    private readonly SeqeunceMeta _Meta;
+    private readonly SequenceMeta _Meta;
 
-    public RecentSequenceEntry(string fullPath, SeqeunceMeta meta)
+    public RecentSequenceEntry(string fullPath, SequenceMeta meta)
     {
         _FullPath = fullPath;
         _ShortName = Path.GetFileNameWithoutExtension(fullPath);
@@ -23,5 +23,5 @@ public class RecentSequenceEntry
     public string ShortName => _ShortName;
     public string FolderName => _FolderName;
     public DateTime LastModifiedLocalTime => _LastModifiedLocalTime;
-    public SeqeunceMeta Meta => _Meta;
+    public SequenceMeta Meta => _Meta;
 }

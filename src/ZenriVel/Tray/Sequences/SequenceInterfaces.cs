@@ -12,7 +12,7 @@ namespace ZenriVel.Tray.Sequences
     public interface ISequenceWatcher : IDisposable
     {
         Task WatchFilesAsync(IEnumerable<string> sequenceFilepaths, CancellationToken cancellationToken);
-        event EventHandler<SeqeunceFileChangedEventArgs> SeqeunceFileChanged;        
+        event EventHandler<SequenceFileChangedEventArgs> SequenceFileChanged;        
     }
 
     /// <summary>
@@ -21,7 +21,7 @@ namespace ZenriVel.Tray.Sequences
     /// </summary>
     public interface ISequenceMetaProvider
     {
-        SeqeunceMeta GetSequenceMeta(string filepath);
+        SequenceMeta GetSequenceMeta(string filepath);
     }
     
     public interface ISequencesController

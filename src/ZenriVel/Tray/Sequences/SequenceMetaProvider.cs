@@ -19,15 +19,15 @@ public sealed class SequenceMetaProvider : ISequenceMetaProvider
 	private readonly ILogger                          _logger;
 	private readonly ILORPath                         _lorPath;
 	private readonly ISequenceWatcher                 _sequenceWatcher;
-	private readonly ConcurrentDictionary<string, SeqeunceMeta> _cache;
+	private readonly ConcurrentDictionary<string, SequenceMeta> _cache;
 
 	public SequenceMetaProvider(ILogger logger, ILORPath lorPath, ISequenceWatcher sequenceWatcher)
 	{
-		_cache = new ConcurrentDictionary<string, SeqeunceMeta>();
+		_cache = new ConcurrentDictionary<string, SequenceMeta>();
 		_logger = logger;
 		_lorPath = lorPath;
 		_sequenceWatcher = sequenceWatcher;
-		SequenceWatcher.SeqeunceFileChanged += OnSequenceFileChanged;
+		SequenceWatcher.SequenceFileChanged += OnSequenceFileChanged;
 	}
 
 	public ILogger Logger => _logger;
@@ -36,24 +36,24 @@ public sealed class SequenceMetaProvider : ISequenceMetaProvider
 
 	public ISequenceWatcher SequenceWatcher => _sequenceWatcher;
 
-	public SeqeunceMeta GetSequenceMeta(string filepath) 
+	public SequenceMeta GetSequenceMeta(string filepath) 
 	{
 		// Under concurrent calls the factory can run more than once for one path, but only one
 		// result is stored. The watch request is sent on every call, cache hit or not, and its
 		// task is not awaited.
-		var meta = _cache.GetOrAdd(filepath, OnGetSeqeunceMeta);
+		var meta = _cache.GetOrAdd(filepath, OnGetSequenceMeta);
 		_ = SequenceWatcher.WatchFilesAsync(new[] { filepath }, CancellationToken.None);
 		return meta;
 	}
 
-	private SeqeunceMeta OnGetSeqeunceMeta(string c) 
+	private SequenceMeta OnGetSequenceMeta(string c) 
 	{
 		var sequence = GetSequenceInfo(c);
 		(string mediaFilePath, byte[]? artworkImage) = GetSequenceMediaInfo(sequence);
-		return new SeqeunceMeta(c, sequence, mediaFilePath, artworkImage);
+		return new SequenceMeta(c, sequence, mediaFilePath, artworkImage);
 	}
 
-	private SeqeunceMeta OnRefreshSeqeunceMeta(string c, SeqeunceMeta d) 
+	private SequenceMeta OnRefreshSequenceMeta(string c, SequenceMeta d) 
 	{
 		var sequence = GetSequenceInfo(c);
 		(string mediaFilePath, byte[]? artworkImage) = GetSequenceMediaInfo(sequence);
@@ -121,9 +121,9 @@ public sealed class SequenceMetaProvider : ISequenceMetaProvider
 		return null;
 	}
 
-	private void OnSequenceFileChanged(object? sender, SeqeunceFileChangedEventArgs c) 
+	private void OnSequenceFileChanged(object? sender, SequenceFileChangedEventArgs c) 
 	{
 		// An uncached path gets a fresh entry. A cached one is updated and the same instance kept.
-		_cache.AddOrUpdate(c.Filepath, OnGetSeqeunceMeta, OnRefreshSeqeunceMeta);
+		_cache.AddOrUpdate(c.Filepath, OnGetSequenceMeta, OnRefreshSequenceMeta);
 	}
 }

@@ -18,7 +18,7 @@ public sealed class SequenceWatcher : ISequenceWatcher, IDisposable
     private readonly ConcurrentQueue<string> filepathsToWatch;
     private readonly System.Timers.Timer timer;
     private static readonly TimeSpan FileCheckInterval = TimeSpan.FromMinutes(30);
-    private EventHandler<SeqeunceFileChangedEventArgs>? filesChanged;
+    private EventHandler<SequenceFileChangedEventArgs>? filesChanged;
 
     public SequenceWatcher(ILogger logger)
     {
@@ -90,7 +90,7 @@ public sealed class SequenceWatcher : ISequenceWatcher, IDisposable
             this.trackedFiles[filepath] = hash;
             if (sendChangeNotification)
             {
-                this.filesChanged?.Invoke(this, new SeqeunceFileChangedEventArgs(filepath));
+                this.filesChanged?.Invoke(this, new SequenceFileChangedEventArgs(filepath));
             }
 
             return true;
@@ -102,7 +102,7 @@ public sealed class SequenceWatcher : ISequenceWatcher, IDisposable
             this.trackedFiles[filepath] = hash;
             if (sendChangeNotification)
             {
-                this.filesChanged?.Invoke(this, new SeqeunceFileChangedEventArgs(filepath));
+                this.filesChanged?.Invoke(this, new SequenceFileChangedEventArgs(filepath));
             }
 
             return true;
@@ -127,7 +127,7 @@ public sealed class SequenceWatcher : ISequenceWatcher, IDisposable
     /// <summary>
     /// Invoked when a file this model is monitoring changes for is changed.
     /// </summary>
-    public event EventHandler<SeqeunceFileChangedEventArgs>? SeqeunceFileChanged
+    public event EventHandler<SequenceFileChangedEventArgs>? SequenceFileChanged
     {
         add => this.filesChanged += value;
 

@@ -31,7 +31,7 @@ namespace ZenriVel.Tray.ShowControl
         bool IsPauseOnStart { get; }
         bool IsPauseOnEnd { get; }
         bool IsTimeDelay { get; }
-        SeqeunceMeta Meta { get; set; }
+        SequenceMeta Meta { get; set; }
         bool HasError { get; }
         string ErrorText { get; }
     }

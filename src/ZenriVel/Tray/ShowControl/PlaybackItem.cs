@@ -16,7 +16,7 @@ internal sealed partial class PlaybackItem : ObservableObject, IPlaybackItem
   /// </summary>
   public PlaybackItem(
     IPlayerItem playInfo,
-    SeqeunceMeta meta,
+    SequenceMeta meta,
     DateTime now )
     {
     ItemId = playInfo.ItemId;
@@ -37,7 +37,7 @@ internal sealed partial class PlaybackItem : ObservableObject, IPlaybackItem
   public string MediaFilepath { get { return mediaFilepath; } set { SetProperty( ref mediaFilepath, value ); } }
 
   [JsonIgnore]
-  public SeqeunceMeta Meta { get { return meta; } set { SetProperty( ref meta, value ); } }
+  public SequenceMeta Meta { get { return meta; } set { SetProperty( ref meta, value ); } }
 
   public void Sync( IPlayerItem playInfo, DateTime now )
     {
@@ -110,7 +110,7 @@ internal sealed partial class PlaybackItem : ObservableObject, IPlaybackItem
 	  
   private string filepath = String.Empty;
   private string mediaFilepath;
-  private SeqeunceMeta meta;
+  private SequenceMeta meta;
 
   [ObservableProperty]
   private bool isInitialized;

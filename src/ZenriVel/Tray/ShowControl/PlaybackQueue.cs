@@ -52,7 +52,7 @@ namespace ZenriVel.Tray.ShowControl {
                 if (existingIndex == -1) {
                     // Metadata is looked up only for newly added items; existing ones keep what
                     // they got on insertion.
-                    SeqeunceMeta sequenceMeta = null;
+                    SequenceMeta sequenceMeta = null;
 
                     if (!string.IsNullOrEmpty(newPlayInfo.Filepath)) {
                         sequenceMeta = sequenceMetaProvider.GetSequenceMeta(newPlayInfo.Filepath);

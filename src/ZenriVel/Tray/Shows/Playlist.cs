@@ -248,7 +248,7 @@ namespace ZenriVel.Tray.Shows
 
         private void OnMetaPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(SeqeunceMeta.Duration))
+            if (e.PropertyName == nameof(SequenceMeta.Duration))
             {
                 UpdateSequenceTiming();
             }

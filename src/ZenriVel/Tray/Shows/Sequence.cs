@@ -18,14 +18,14 @@ namespace ZenriVel.Tray.Shows
         private int _PlaylistIndex;
 
         [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
-        private SeqeunceMeta _Meta;
+        private SequenceMeta _Meta;
 
         public Sequence(string filepath)
         {
             _FilePath = filepath;
             // A path such as "Shows/Jingle.lms" gives the name "Jingle".
             _Name = Path.GetFileNameWithoutExtension(filepath);
-            _Meta = new SeqeunceMeta(filepath);
+            _Meta = new SequenceMeta(filepath);
         }
 
         private object _Tag;

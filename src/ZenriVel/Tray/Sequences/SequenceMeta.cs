@@ -10,11 +10,11 @@ using ZenriVel.UI.Threading;
 namespace ZenriVel.Tray.Sequences
 {
     [ObservableObject]
-    public sealed partial class SeqeunceMeta
+    public sealed partial class SequenceMeta
     {
         private readonly string filepath;
 
-        public SeqeunceMeta(string filepath)
+        public SequenceMeta(string filepath)
         {
             PreviewName = string.Empty;
             MediaFilepath = string.Empty;
@@ -27,7 +27,7 @@ namespace ZenriVel.Tray.Sequences
             this.filepath = filepath;
         }
 
-        public SeqeunceMeta(string filepath, ISequenceInfo sequenceInfo, string mediaFilepath, byte[] thumbnail)
+        public SequenceMeta(string filepath, ISequenceInfo sequenceInfo, string mediaFilepath, byte[] thumbnail)
         {
             PreviewName = string.Empty;
             MediaFilepath = string.Empty;
