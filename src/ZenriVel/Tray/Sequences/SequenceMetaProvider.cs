@@ -46,45 +46,45 @@ public sealed class SequenceMetaProvider : ISequenceMetaProvider
 		return meta;
 	}
 
-	private SequenceMeta OnGetSequenceMeta(string c) 
+	private SequenceMeta OnGetSequenceMeta(string filepath) 
 	{
-		var sequence = GetSequenceInfo(c);
+		var sequence = GetSequenceInfo(filepath);
 		(string mediaFilePath, byte[]? artworkImage) = GetSequenceMediaInfo(sequence);
-		return new SequenceMeta(c, sequence, mediaFilePath, artworkImage);
+		return new SequenceMeta(filepath, sequence, mediaFilePath, artworkImage);
 	}
 
-	private SequenceMeta OnRefreshSequenceMeta(string c, SequenceMeta d) 
+	private SequenceMeta OnRefreshSequenceMeta(string filepath, SequenceMeta meta) 
 	{
-		var sequence = GetSequenceInfo(c);
+		var sequence = GetSequenceInfo(filepath);
 		(string mediaFilePath, byte[]? artworkImage) = GetSequenceMediaInfo(sequence);
-		d.Update(sequence, mediaFilePath, artworkImage);
-		return d;
+		meta.Update(sequence, mediaFilePath, artworkImage);
+		return meta;
 	}
 
 	/// <summary>
 	/// Returns null when the file is missing, its generation is neither New nor Legacy, or reading
 	/// fails.
 	/// </summary>
-	private ISequenceInfo? GetSequenceInfo(string c) 
+	private ISequenceInfo? GetSequenceInfo(string filepath) 
 	{
-		if (File.Exists(c)) 
+		if (File.Exists(filepath)) 
 		{
 			try 
 			{
-				var sfg = FileUtils.GetSequenceFileGeneration(c);
-				if (sfg == SequenceFileGeneration.New)
+				var generation = FileUtils.GetSequenceFileGeneration(filepath);
+				if (generation == SequenceFileGeneration.New)
 				{
-					return new SequenceInfo(c, new LORResult());
+					return new SequenceInfo(filepath, new LORResult());
 				}
-				if (sfg == SequenceFileGeneration.Legacy)
+				if (generation == SequenceFileGeneration.Legacy)
 				{
-					return new LegacySequenceInfo(c, new LORResult());
+					return new LegacySequenceInfo(filepath, new LORResult());
 				}
-				Logger?.LogWarning("Unknown sequence file type: {0}", c);
+				Logger?.LogWarning("Unknown sequence file type: {0}", filepath);
 			}
 			catch (Exception reason) 
 			{
-				LogUtils.Instance.SendErrorToLOR(Logger, reason, "GetSequenceInfo: " + c);
+				LogUtils.Instance.SendErrorToLOR(Logger, reason, "GetSequenceInfo: " + filepath);
 			}
 		}
 		return null;
@@ -92,38 +92,38 @@ public sealed class SequenceMetaProvider : ISequenceMetaProvider
 
 	private (string mediaFilePath, byte[]? artworkImage) GetSequenceMediaInfo(ISequenceInfo? sequenceInfo) 
 	{
-		byte[]? loadImage = null;
+		byte[]? artworkImage = null;
 		// A null sequence passes an empty media name.
 		var mediaFilePath = LORPath.ResolveFilePath(sequenceInfo?.MediaFile ?? string.Empty, PathIds.SongLibraryPath);
 		if (!string.IsNullOrEmpty(mediaFilePath)) 
 		{
-			loadImage = LoadMediaArtwork(mediaFilePath);
+			artworkImage = LoadMediaArtwork(mediaFilePath);
 		}
-		return (mediaFilePath, loadImage);
+		return (mediaFilePath, artworkImage);
 	}
 
-	private byte[]? LoadMediaArtwork(string c) 
+	private byte[]? LoadMediaArtwork(string mediaFilePath) 
 	{
-		if (File.Exists(c)) 
+		if (File.Exists(mediaFilePath)) 
 		{
 			try
 			{
-				var t = new Track(c, (IProgress<float>?)null, true);
+				var track = new Track(mediaFilePath, (IProgress<float>?)null, true);
 				// Only the first embedded picture is used. This is null when the track has none.
-				var bytes = t.EmbeddedPictures.FirstOrDefault()?.PictureData;
+				var bytes = track.EmbeddedPictures.FirstOrDefault()?.PictureData;
 				return bytes;
 			}
 			catch (Exception reason) 
 			{
-				Logger?.LogWarning(reason, ": Error reading artwork file: {0}", c);
+				Logger?.LogWarning(reason, ": Error reading artwork file: {0}", mediaFilePath);
 			}
 		}
 		return null;
 	}
 
-	private void OnSequenceFileChanged(object? sender, SequenceFileChangedEventArgs c) 
+	private void OnSequenceFileChanged(object? sender, SequenceFileChangedEventArgs e) 
 	{
 		// An uncached path gets a fresh entry. A cached one is updated and the same instance kept.
-		_cache.AddOrUpdate(c.Filepath, OnGetSequenceMeta, OnRefreshSequenceMeta);
+		_cache.AddOrUpdate(e.Filepath, OnGetSequenceMeta, OnRefreshSequenceMeta);
 	}
 }

@@ -177,22 +177,22 @@ public sealed class SequenceWatcher : ISequenceWatcher, IDisposable
         }
     }
 
-    private async void FileChanged_Created(object c, FileSystemEventArgs e)
+    private async void FileChanged_Created(object sender, FileSystemEventArgs e)
     {
         await this.TrackHashOfFileAndPublishChangesAsync(e.FullPath, true, CancellationToken.None);
     }
 
-    private async void FileChanged_Changed(object c, FileSystemEventArgs e)
+    private async void FileChanged_Changed(object sender, FileSystemEventArgs e)
     {
         await this.TrackHashOfFileAndPublishChangesAsync(e.FullPath, true, CancellationToken.None);
     }
 
-    private void FileChanged_Deleted(object c, FileSystemEventArgs e)
+    private void FileChanged_Deleted(object sender, FileSystemEventArgs e)
     {
         this.UnwatchFiles(new[] { e.FullPath });
     }
 
-    private async void FileChanged_Renamed(object c, RenamedEventArgs e)
+    private async void FileChanged_Renamed(object sender, RenamedEventArgs e)
     {
         // A tracked sequence file keeps its stored hash under the new name, so a plain rename
         // raises no change event.

@@ -109,16 +109,16 @@ namespace ZenriVel.Tray.Sequences
 
 				for (int sequenceIndex = 0; sequenceIndex < countToCopy; sequenceIndex++)
 				{
-					var recentSeqenceName = @"RecentDocument" + sequenceIndex.ToString(formatString);
-					registryKey.SetValue(recentSeqenceName, recentSequences.ElementAt(sequenceIndex));
+					var recentSequenceName = @"RecentDocument" + sequenceIndex.ToString(formatString);
+					registryKey.SetValue(recentSequenceName, recentSequences.ElementAt(sequenceIndex));
 				}
 
 				// Clears the leftover slots above the new count. Missing values are skipped
 				// without an exception because DeleteValue is passed false.
 				for (int sequenceIndex = countToCopy; sequenceIndex <= MaxRecentSequences; ++sequenceIndex)
 				{
-					var recentSeqenceName = @"RecentDocument" + sequenceIndex.ToString(formatString);
-					registryKey.DeleteValue(recentSeqenceName, false);
+					var recentSequenceName = @"RecentDocument" + sequenceIndex.ToString(formatString);
+					registryKey.DeleteValue(recentSequenceName, false);
 				}
 
 				RecentSequencesChanged?.Invoke(this, new RecentSequencesChangedEventArgs(GetRecentSequences()));

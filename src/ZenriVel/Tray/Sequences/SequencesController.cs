@@ -18,13 +18,13 @@ public sealed class SequencesController : ISequencesController
 		_logger = logger;
 		_bootstrapController = bootstrapController;
 		// The initial list is built on the constructor's thread.
-		var streamingEvents = SequencerSettings.GetRecentSequences();
-		_recentSequenceEntries = new ObservableCollection<RecentSequenceEntry>(streamingEvents.Select(OnCreateRecentSequenceEntry));
+		var recentSequences = SequencerSettings.GetRecentSequences();
+		_recentSequenceEntries = new ObservableCollection<RecentSequenceEntry>(recentSequences.Select(OnCreateRecentSequenceEntry));
 
-		SequencerSettings.RecentSequencesChanged += OnGetRecentSequences;
+		SequencerSettings.RecentSequencesChanged += OnRecentSequencesChanged;
 	}
 
-	private void OnGetRecentSequences(object? sender, RecentSequencesChangedEventArgs e) 
+	private void OnRecentSequencesChanged(object? sender, RecentSequencesChangedEventArgs e) 
 	{
 		// The change event may arrive off the UI thread, so the bound collection is rebuilt on the
 		// dispatcher. Clearing then re-adding keeps the event's order.
@@ -38,12 +38,12 @@ public sealed class SequencesController : ISequencesController
 		}, UIDispatcherPriority.Normal);
 	}
 
-	private RecentSequenceEntry OnCreateRecentSequenceEntry(string c) 
+	private RecentSequenceEntry OnCreateRecentSequenceEntry(string filepath) 
 	{
 		// This shares the provider's cached meta and starts watching the file, so later edits
 		// refresh this entry.
-		var meta = BootstrapController.SequenceMetaProvider.GetSequenceMeta(c);
-		return new RecentSequenceEntry(c, meta);
+		var meta = BootstrapController.SequenceMetaProvider.GetSequenceMeta(filepath);
+		return new RecentSequenceEntry(filepath, meta);
 	}
 
 	private ILogger Logger => _logger;
