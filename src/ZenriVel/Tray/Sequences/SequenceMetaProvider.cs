@@ -108,10 +108,9 @@ public sealed class SequenceMetaProvider : ISequenceMetaProvider
 		{
 			try
 			{
-				var track = new Track(mediaFilePath, (IProgress<float>?)null, true);
+				var track = new Track(mediaFilePath, null, true);
 				// Only the first embedded picture is used. This is null when the track has none.
-				var bytes = track.EmbeddedPictures.FirstOrDefault()?.PictureData;
-				return bytes;
+				return track.EmbeddedPictures.FirstOrDefault()?.PictureData;
 			}
 			catch (Exception reason) 
 			{

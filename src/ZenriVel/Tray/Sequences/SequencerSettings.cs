@@ -79,7 +79,7 @@ namespace ZenriVel.Tray.Sequences
 						{
 							try
 							{
-								recentSequences.Add((string)fileName);
+								recentSequences.Add(fileName);
 							}
 							catch (Exception)
 							{
