@@ -287,21 +287,21 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
 
         var lorSerialPortSpeed = new List<LORSerialPortSpeedInfo>();
 
-        foreach (var o in Enum.GetValues(typeof(LORNetworkSpeed)))
+        foreach (var speed in Enum.GetValues<LORNetworkSpeed>())
         {
             // Invalid is a sentinel, not a selectable speed, so it is left out of the list.
-            if ((LORNetworkSpeed) o == LORNetworkSpeed.Invalid)
+            if (speed == LORNetworkSpeed.Invalid)
                 continue;
 
-            var description = NetworkPreferences.ToSpeedDesc((LORNetworkSpeed) o);
+            var description = NetworkPreferences.ToSpeedDesc(speed);
 
             // Only the two end speeds get a suffix, marking the slowest and fastest choices.
-            if ((LORNetworkSpeed) o == LORNetworkSpeed.Speed57600)
+            if (speed == LORNetworkSpeed.Speed57600)
                 description += " " + Resources.Slowest;
-            else if ((LORNetworkSpeed) o == LORNetworkSpeed.Speed2000000)
+            else if (speed == LORNetworkSpeed.Speed2000000)
                 description += " " + Resources.Fastest;
 
-            lorSerialPortSpeed.Add(new LORSerialPortSpeedInfo((LORNetworkSpeed) o,description));
+            lorSerialPortSpeed.Add(new LORSerialPortSpeedInfo(speed,description));
         }
         
         return lorSerialPortSpeed;
