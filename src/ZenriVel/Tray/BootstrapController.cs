@@ -402,10 +402,10 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         {
             // Only a socket error produces a user-facing message. It carries the first sentence
             // only, while the log also gets the firewall advice.
-            var tmp =         $"We were unable to start a listener on port {NetworkPreferences.CommListenerPort}. This means you will not be able to discover any LOR Debug-Enabled Controllers on your network. ";
-            var logMessage = tmp + $"Please allow in your firewall or put another program like LOR Connect into port listing (uncheck that option). ";
+            var userMessage = $"We were unable to start a listener on port {NetworkPreferences.CommListenerPort}. This means you will not be able to discover any LOR Debug-Enabled Controllers on your network. ";
+            var logMessage = userMessage + $"Please allow in your firewall or put another program like LOR Connect into port listing (uncheck that option). ";
             CommunicationLog.Add(LoggingCategory.Comm,logMessage,ZenriVel.DotNetShared.Log.Level.Error, ex);
-            message = tmp;
+            message = userMessage;
         }
         catch (Exception ex)
         {
