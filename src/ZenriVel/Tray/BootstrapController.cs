@@ -218,8 +218,6 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         LORActivation.ActivationUpdate += LORActivation_ActivationUpdate;
     }
 
-    private ILogger? _logs => _logger;
-
     public ZenriVel.DotNetShared.ILorMediaPlayer MediaPlayer => _mediaPlayer;
 
     public ISequencerSettings SequencerSettings => _sequencerSettings;
@@ -437,7 +435,7 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         // StartCommListener never overlaps the old one.
         _portListener = null;
         
-        _logs?.LogInformation("CommListener was canceled successfully/");
+        _logger?.LogInformation("CommListener was canceled successfully/");
    }
 
     /// <summary>
