@@ -46,7 +46,7 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
    
     private readonly ISequencerSettings _sequencerSettings;
     private readonly IScheduleShowOverrideRepository _overrideSequenceRepository;
-    private readonly IScheduleRepository _scheduleSettings;
+    private readonly IScheduleRepository _scheduleRepository;
     private readonly IShowScheduler _showScheduler;
     private readonly IPlayer _sequencePlayer;
     private readonly ISequenceMetaProvider _sequenceMetaProvider;
@@ -126,7 +126,7 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         // The schedule repository, player events and player must be assigned before ShowScheduler
         // is built, because the scheduler reads them back through the ScheduleRepository and
         // SequencePlayer properties.
-        _scheduleSettings = new LocalFileScheduleRepository(PlayerLog, LORPath);
+        _scheduleRepository = new LocalFileScheduleRepository(PlayerLog, LORPath);
 
         // Player events are bound to the LOR output, so Outputs must already be set up.
         // DownloadDataAsync creates its output threads before this constructor runs.
@@ -231,7 +231,7 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
     public ILORPath LORPath => ZenriVel.DotNetShared.LORPath.Instance;
 
     public IScheduleShowOverrideRepository OverrideSequencesRepository => _overrideSequenceRepository;
-    public IScheduleRepository ScheduleRepository => _scheduleSettings;
+    public IScheduleRepository ScheduleRepository => _scheduleRepository;
     public IShowScheduler ShowScheduler => _showScheduler;
     public IPlayer SequencePlayer => _sequencePlayer;
 
