@@ -214,7 +214,7 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         Previews.CreateWatcher();
         // Event subscriptions come last so no handler can fire against a half-built controller.
         // DisposeAsync removes the same two handlers.
-        NetworkPreferences.OnRegistryUpdated += ReRun;
+        NetworkPreferences.OnRegistryUpdated += NetworkPreferences_OnRegistryUpdated;
         LORActivation.ActivationUpdate += LORActivation_ActivationUpdate;
     }
 
@@ -456,7 +456,7 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         RestartCommListener("Activation happened");
     }
 
-    private void ReRun(object? sender, EventArgs e)
+    private void NetworkPreferences_OnRegistryUpdated(object? sender, EventArgs e)
     {
         RestartCommListener("Registry was updated");
     }
@@ -657,7 +657,7 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         await MobileCloudController.DisposeAsync();
         await _restApiController.DisposeAsync();
 
-        NetworkPreferences.OnRegistryUpdated -= ReRun;
+        NetworkPreferences.OnRegistryUpdated -= NetworkPreferences_OnRegistryUpdated;
         LORActivation.ActivationUpdate -= LORActivation_ActivationUpdate;
 
         _oscController.Dispose();
