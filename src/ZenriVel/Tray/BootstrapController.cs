@@ -275,9 +275,7 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         // covers 5–50% and the constructor continues from 52% to 95%.
         await DownloadDataAsync(cancellationToken, logger, progress).ConfigureAwait(false);
 
-        var controller = new BootstrapController(logger, traySettings, mediaPlayer, versionString, progress);
-
-        return controller;
+        return new BootstrapController(logger, traySettings, mediaPlayer, versionString, progress);
     }
 
     private static List<LORSerialPortSpeedInfo> BuildLorSerialPortSpeedList()
