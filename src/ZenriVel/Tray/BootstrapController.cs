@@ -334,12 +334,12 @@ public sealed class BootstrapController : IBootstrapController, IAsyncDisposable
         {
             // Master data reports 0–100, which is squeezed into the 20–40% band using integer
             // division. For example, p = 50 gives 20 + 10 = 30, and p = 99 gives 20 + 19 = 39.
-            var pMaster = new Progress<int>(p => progress.Report(new BootstrapProgress
+            var masterDataProgress = new Progress<int>(p => progress.Report(new BootstrapProgress
             {
                 Message = Resources.BootstrapProgress_MasterDataLoad,
                 CompletedPercentage = 20 + p / 5
             }));
-            await MasterData.Instance.LoadAsync(pMaster, cancellationToken);
+            await MasterData.Instance.LoadAsync(masterDataProgress, cancellationToken);
 
             progress.Report(new BootstrapProgress
             {
