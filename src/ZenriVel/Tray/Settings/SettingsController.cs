@@ -37,7 +37,7 @@ public sealed partial class SettingsController : ObservableObject, ISettingsCont
     /// <summary>
     /// Fixed value, not read from network preferences.
     /// </summary>
-    public int CommListenerPortDefault => 8837;
+    public int CommListenerPortDefault => NetworkPreferences.DefaultCommListenerPort;
 
     public bool OldMCP
     {
