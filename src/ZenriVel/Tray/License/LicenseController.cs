@@ -11,26 +11,26 @@ namespace ZenriVel.Tray.License
     public class LicenseController : ObservableObject, ILicenseController
     {
 
-        private readonly IBootstrapController BootstrapControllerH;
-        private readonly ILogger LoggerN;
-        private readonly string RALLEREXStoreUrlV = "";
+        private readonly IBootstrapController _bootstrapController;
+        private readonly ILogger _logger;
+        private readonly string _rallerexStoreUrl = "";
 
         public LicenseController(ILogger logger, IBootstrapController bootstrapController)
         {
-            LoggerN = logger;
-            BootstrapControllerH = bootstrapController;
+            _logger = logger;
+            _bootstrapController = bootstrapController;
             // The link is read once here, so later changes to the web links are not seen. A
             // missing link becomes an empty string.
-            RALLEREXStoreUrlV = BootstrapController.WebLinks.GetUrl("getRallerex") ?? string.Empty;
+            _rallerexStoreUrl = BootstrapController.WebLinks.GetUrl("getRallerex") ?? string.Empty;
         }
 
-        private IBootstrapController BootstrapController => BootstrapControllerH;
+        private IBootstrapController BootstrapController => _bootstrapController;
 
-        public ILogger Logger => LoggerN;
+        public ILogger Logger => _logger;
 
         public ILORActivation LORActivation => BootstrapController.LORActivation;
 
-        public string LORStoreUrl => RALLEREXStoreUrlV;
+        public string LORStoreUrl => _rallerexStoreUrl;
 
     }
 }
