@@ -33,21 +33,21 @@ namespace PlaybackFileValidation
             {
                 StringBuilder details = new StringBuilder();
                 details.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(unchecked(-820481774 + -665636688) ^ -1486112096) + sequence.Filepath);
-                VResult result = new(ResultSeverity.Error, 23) { Summary = MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(-699710655 ^ -699702489), Details = details.ToString() };
+                VResult result = new(ResultSeverity.Error, Verifier.MSG_NUM_NO_SEQUENCE_FILE) { Summary = MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(-699710655 ^ -699702489), Details = details.ToString() };
                 verifier.AddResult(result);
                 return;
             }
 
-            var result2 = PlaybackFileService.PreCheckPlaybackFile(PlaybackFileOptions.ForShow(sequence.Filepath));
+            var preCheck = PlaybackFileService.PreCheckPlaybackFile(PlaybackFileOptions.ForShow(sequence.Filepath));
 
             // Any pre-check error wins over a needed rebuild and over warnings, even when those
             // are also present.
-            if (result2.ErrorCount > 0)
+            if (preCheck.ErrorCount > 0)
             {
-                StringBuilder details1 = new StringBuilder();
-                details1.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(~-539227590 ^ 539225767) + sequence.Filepath);
-                details1.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(unchecked(-1270511429 + 578965962) ^ -691551971) + result2.AllErrors);
-                VResult result = new(ResultSeverity.Error, 55) { Summary = MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(-2081573385 >> 6 ^ -32532875), Details = details1.ToString() };
+                StringBuilder details = new StringBuilder();
+                details.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(~-539227590 ^ 539225767) + sequence.Filepath);
+                details.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(unchecked(-1270511429 + 578965962) ^ -691551971) + preCheck.AllErrors);
+                VResult result = new(ResultSeverity.Error, Verifier.MSG_PLAYBACK_CHECK_ERROR) { Summary = MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(-2081573385 >> 6 ^ -32532875), Details = details.ToString() };
 
                 verifier.AddResult(result);
                 return;
@@ -55,12 +55,12 @@ namespace PlaybackFileValidation
 
             // A needed rebuild is only a warning (code 57). Returning here hides any ordinary
             // pre-check warnings until the file is rebuilt.
-            if (result2.IsCreateRequired)
+            if (preCheck.IsCreateRequired)
             {
-                StringBuilder details2 = new StringBuilder();
-                details2.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(14131993 ^ 14137467) + sequence.Filepath);
-                details2.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(1649489247 << 6 ^ -1806862550) + result2.CreateReason);
-                VResult result = new(ResultSeverity.Warning, 57) { Summary = MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(362153153 ^ 362161603), Details = details2.ToString() };
+                StringBuilder details = new StringBuilder();
+                details.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(14131993 ^ 14137467) + sequence.Filepath);
+                details.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(1649489247 << 6 ^ -1806862550) + preCheck.CreateReason);
+                VResult result = new(ResultSeverity.Warning, Verifier.MSG_PLAYBACK_FILE_REFRESH) { Summary = MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(362153153 ^ 362161603), Details = details.ToString() };
 
                 verifier.AddResult(result);
                 return;
@@ -68,12 +68,12 @@ namespace PlaybackFileValidation
 
             // This is the last stage, so there is no return. A file with no errors, no rebuild and
             // no warnings adds no result at all.
-            if (result2.WarningCount > 0)
+            if (preCheck.WarningCount > 0)
             {
-                StringBuilder details1 = new StringBuilder();
-                details1.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(639138741 ^ 639131863) + sequence.Filepath);
-                details1.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(-147678910 ^ -147671034) + result2.AllWarnings);
-                VResult result = new(ResultSeverity.Warning, 56) { Summary = MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(356584911 ^ 356592785), Details = details1.ToString() };
+                StringBuilder details = new StringBuilder();
+                details.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(639138741 ^ 639131863) + sequence.Filepath);
+                details.AppendLine(MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(-147678910 ^ -147671034) + preCheck.AllWarnings);
+                VResult result = new(ResultSeverity.Warning, Verifier.MSG_PLAYBACK_CHECK_WARNING) { Summary = MlsRuuLRL9dtERIoqTKV.TextLookup.AVILR4vmWGF(356584911 ^ 356592785), Details = details.ToString() };
 
                 verifier.AddResult(result);
             }
